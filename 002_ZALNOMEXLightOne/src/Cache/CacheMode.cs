@@ -1,0 +1,8 @@
+namespace ZALNOMEX.LightOne.Cache
+{
+    public enum CacheMode
+    {
+        Strong,
+        Weak
+    }
+}

@@ -1,0 +1,467 @@
+namespace ZALNOMEX.LightOne
+{
+    using System;
+    using System.Collections;
+    using System.Collections.Concurrent;
+    using System.Collections.Generic;
+    using System.Data;
+    using System.Drawing;
+    using System.IO;
+    using System.Linq;
+    using System.Reflection;
+    using System.Threading.Tasks;
+
+    internal sealed class InternalObj : ICollection<Table>, IEnumerable<Table>, IEnumerable, ICloneable
+    {
+        private List<Table> indexedTables;
+        private Type type;
+        private Dictionary<string, Table> namedTables;
+
+        public InternalObj(Type type)
+        {
+            if (type == null)
+            {
+                throw new ArgumentNullException("type");
+            }
+            this.type = type;
+            this.indexedTables = new List<Table>();
+            this.namedTables = new Dictionary<string, Table>();
+        }
+
+        public void Add(Table item)
+        {
+            lock (this.indexedTables)
+            {
+                this.indexedTables.Add(item);
+                this.namedTables.Add(item.Name, item);
+                item.Index = this.indexedTables.IndexOf(item);
+            }
+        }
+
+        public void Clear()
+        {
+            lock (this.indexedTables)
+            {
+                this.indexedTables.Clear();
+                this.namedTables.Clear();
+            }
+        }
+
+        public object Clone()
+        {
+            object obj2 = this.MemberwiseClone();
+            return obj2;
+        }
+
+        public bool Contains(Table item)
+        {
+            return this.indexedTables.Contains(item);
+        }
+
+        public void CopyTo(Table[] array, int arrayIndex)
+        {
+            this.indexedTables.CopyTo(array, arrayIndex);
+        }
+
+        public void CopyTo(Table[] array)
+        {
+            this.indexedTables.CopyTo(array);
+        }
+
+        public IEnumerator<Table> GetEnumerator()
+        {
+            return this.indexedTables.GetEnumerator();
+        }
+
+        public void SetValuesToInstance(MyObject instance, IDbTransaction trx)
+        {
+            ConcurrentBag<Task> tasks = new ConcurrentBag<Task>();
+            DirectFieldMapper maped = new DirectFieldMapper(this);
+            List<Type> hierarchy = new List<Type>();
+            hierarchy.AddRange(MetadataReader.GetHierarchy(instance.GetType(), typeof(MyObject)));
+            foreach (var type in hierarchy)
+            {
+                Action funcObject = null,
+                    funcInstance = null,
+                    propertyObject = null,
+                    propertyInstance = null;
+
+                IEnumerable<FieldInfo> fieldInfos = null;
+                IEnumerable<PropertyInfo> propInfos = null;
+
+                Task.WaitAll(Task.Factory.StartNew(() =>
+                {
+                    fieldInfos = from s in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                                 where (s.Name == "lastPersistence" || DBFieldAttribute.IsDefined(s))
+                                 select s;
+                }),
+                Task.Factory.StartNew(() =>
+                {
+                    propInfos = from s in type.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                                where DBFieldAttribute.IsDefined(s)
+                                select s;
+                }));
+
+                if (fieldInfos.Count() > 0)
+                {
+                    tasks.Add(Task.Factory.StartNew(funcObject ?? (funcObject = () =>
+                    {
+                        foreach (var item in (from s in fieldInfos
+                            where !MyObject.IsMyObject(s.FieldType) && (s.Name == "lastPersistence" || (((DBFieldAttribute)s.GetCustomAttributes(typeof(DBFieldAttribute), false)[0]).DataOperations & DataOperations.Select) == DataOperations.Select)
+                            select s))
+                        {
+                            var attr = (item.Name == "lastPersistence") 
+                                ? new DBFieldAttribute(LastPersistenceAttribute.GetDefinedAttribute(instance.GetType()).FieldName) 
+                                : (DBFieldAttribute)item.GetCustomAttributes(typeof(DBFieldAttribute), false)[0];
+
+                            try
+                            {
+                                if (maped[attr.FieldName].Value is DBNull)
+                                {
+                                    item.SetValue(instance, null);
+                                    continue;
+                                }
+
+                                if (Lazy.IsILazy(item.FieldType))
+                                {
+                                    try
+                                    {
+                                        ConstructorInfo cInfo = item.FieldType.GetConstructor(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public, null, new Type[] { typeof(Guid) }, null);
+                                        object lazyInstance = cInfo.Invoke(new object[] { new Guid(maped[attr.FieldName].Value.ToString()) });
+
+                                        item.SetValue(instance, lazyInstance);
+                                    }
+                                    catch
+                                    {
+                                        item.SetValue(instance, null);
+                                    }
+
+                                    continue;
+                                }
+
+                                bool isNullable;
+                                try
+                                {
+                                    isNullable = item.FieldType.IsGenericType && (item.FieldType.GetGenericTypeDefinition() == typeof(Nullable<>) && item.FieldType.GetGenericArguments()[0].IsSubclassOf(typeof(Enum)));
+                                }
+                                catch
+                                {
+                                    isNullable = false;
+                                }
+                                if (isNullable)
+                                {
+                                    var arg = item.FieldType.GetGenericArguments()[0];
+                                    var obj1 = Enum.ToObject(arg, maped[attr.FieldName].Value);
+
+                                    item.SetValue(instance, Activator.CreateInstance(item.FieldType, new object[] { obj1 }));
+                                }
+                                else
+                                {
+                                    var value = maped[attr.FieldName];
+                                    object obj2;
+                                    if (item.FieldType.IsEnum)
+                                    {
+                                        obj2 = Enum.ToObject(item.FieldType, value.Value);
+                                    }
+                                    else if (item.FieldType == typeof(Image) || item.FieldType.IsSubclassOf(typeof(Image)))
+                                    {
+                                        var stream = new MemoryStream((byte[])value.Value);
+                                        obj2 = Image.FromStream(stream);
+                                    }
+                                    else
+                                        obj2 = Convert.ChangeType(value.Value, item.FieldType);
+
+                                    item.SetValue(instance, obj2);
+                                }
+                            }
+                            catch (Exception exg)
+                            {
+                                throw new ArgumentException("Erro occours on " + instance.GetType().Name + "." + item.Name + " when set a value, " + exg.Message, exg.InnerException);
+                            }
+                        }
+                    })));
+                    tasks.Add(Task.Factory.StartNew(funcInstance ?? (funcInstance = () =>
+                    {
+                        foreach (var item in from s in fieldInfos
+                            where MyObject.IsMyObject(s.FieldType) && (((DBFieldAttribute)s.GetCustomAttributes(typeof(DBFieldAttribute), false)[0]).DataOperations & DataOperations.Select) == DataOperations.Select
+                            select s)
+                        {
+                            DBFieldAttribute attr = (DBFieldAttribute)item.GetCustomAttributes(typeof(DBFieldAttribute), false)[0];
+
+                            if (string.IsNullOrEmpty(maped[attr.FieldName].Value.ToString()))
+                            {
+                                item.SetValue(instance, null);
+                                continue;
+                            }
+
+                            var flusher = new FieldInstanceSetter(trx, instance, item, new Guid(maped[attr.FieldName].Value.ToString()));
+                            flusher.Flush();
+                        }
+                    })));
+                }
+
+                if (propInfos.Count() > 0)
+                {
+                    tasks.Add(Task.Factory.StartNew(propertyObject ?? (propertyObject = () =>
+                    {
+                        foreach (var item in (from s in propInfos
+                            where !MyObject.IsMyObject(s.PropertyType) && (((DBFieldAttribute)s.GetCustomAttributes(typeof(DBFieldAttribute), false)[0]).DataOperations & DataOperations.Select) == DataOperations.Select
+                            select s))
+                        {
+                            var attr = (DBFieldAttribute)item.GetCustomAttributes(typeof(DBFieldAttribute), false)[0];
+                            try
+                            {
+                                if (maped[attr.FieldName].Value is DBNull)
+                                {
+                                    item.SetValue(instance, null, null);
+                                    continue;
+                                }
+
+                                if (Lazy.IsILazy(item.PropertyType))
+                                {
+                                    try
+                                    {
+                                        ConstructorInfo cInfo = item.PropertyType.GetConstructor(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public, null, new Type[] { typeof(Guid) }, null);
+                                        object lazyInstance = cInfo.Invoke(new object[] { new Guid(maped[attr.FieldName].Value.ToString()) });
+
+                                        item.SetValue(instance, lazyInstance, null);
+                                    }
+                                    catch
+                                    {
+                                        item.SetValue(instance, null, null);
+                                    }
+
+                                    continue;
+                                }
+
+                                bool isNullable;
+                                try
+                                {
+                                    isNullable = item.PropertyType.IsGenericType && (item.PropertyType.GetGenericTypeDefinition() == typeof(Nullable<>) && item.PropertyType.GetGenericArguments()[0].IsSubclassOf(typeof(Enum)));
+                                }
+                                catch
+                                {
+                                    isNullable = false;
+                                }
+                                if (isNullable)
+                                {
+                                    var arg = item.PropertyType.GetGenericArguments()[0];
+                                    var obj1 = Enum.ToObject(arg, maped[attr.FieldName].Value);
+
+                                    item.SetValue(instance, Activator.CreateInstance(item.PropertyType, new object[] { obj1 }), null);
+                                }
+                                else
+                                {
+                                    var value = maped[attr.FieldName];
+                                    object obj2;
+                                    if (item.PropertyType.IsEnum)
+                                    {
+                                        obj2 = Enum.ToObject(item.PropertyType, value.Value);
+                                    }
+                                    else if (item.PropertyType == typeof(Image) || item.PropertyType.IsSubclassOf(typeof(Image)))
+                                    {
+                                        var stream = new MemoryStream((byte[])value.Value);
+                                        obj2 = Image.FromStream(stream);
+                                    }
+                                    else
+                                        obj2 = Convert.ChangeType(value.Value, item.PropertyType);
+
+                                    item.SetValue(instance, obj2, null);
+                                }
+                            }
+                            catch (Exception exg2)
+                            {
+                                throw new ArgumentException("Erro occours on " + instance.GetType().Name + "." + item.Name + " when set a value, " + exg2.Message, exg2.InnerException);
+                            }
+                        }
+                    })));
+                    tasks.Add(Task.Factory.StartNew(propertyInstance ?? (propertyInstance = () =>
+                    {
+                        foreach (var item in (from s in propInfos
+                            where MyObject.IsMyObject(s.PropertyType) && (((DBFieldAttribute)s.GetCustomAttributes(typeof(DBFieldAttribute), false)[0]).DataOperations & DataOperations.Select) == DataOperations.Select
+                            select s))
+                        {
+                            DBFieldAttribute attr = (DBFieldAttribute)item.GetCustomAttributes(typeof(DBFieldAttribute), false)[0];
+
+                            if (string.IsNullOrEmpty(maped[attr.FieldName].Value.ToString()))
+                            {
+                                item.SetValue(instance, null, null);
+                                continue;
+                            }
+
+                            var flusher = new PropertyInstanceSetter(trx, instance, item, new Guid(maped[attr.FieldName].Value.ToString()));
+                            flusher.Flush();
+                        }
+                    })));
+                }
+            }
+
+            try
+            {
+                if (tasks.Count > 0)
+                    Task.WaitAll(tasks.ToArray());
+            }
+            catch { }
+        }
+
+        public void SuppressKeyOnDependantTables()
+        {
+            if (this.Count > 1)
+            {
+                for (int i = 1; i < this.Count; i++)
+                {
+                    var fields = this[i].Where(f => f.NameOnObject == "id" || f.NameOnObject == "className" || f.NameOnObject == "lastPersistence").ToArray();
+                    foreach (var f in fields)
+                        this[i].Remove(f);
+                }
+            }
+        }
+
+        public bool Remove(Table item)
+        {
+            bool flag;
+            lock (this.indexedTables)
+            {
+                this.namedTables.Remove(item.Name);
+                flag = this.indexedTables.Remove(item);
+            }
+            return flag;
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return this.indexedTables.GetEnumerator();
+        }
+
+
+        public int Count
+        {
+            get
+            {
+                return this.indexedTables.Count;
+            }
+        }
+
+        public string FullClassName
+        {
+            get
+            {
+                return this.type.FullName;
+            }
+        }
+
+        public bool IsReadOnly
+        {
+            get
+            {
+                return true;
+            }
+        }
+
+        [System.Runtime.CompilerServices.IndexerName("GetItem")]
+        public Table this[int index]
+        {
+            get
+            {
+                return this.indexedTables[index];
+            }
+        }
+
+        [System.Runtime.CompilerServices.IndexerName("GetItem")]
+        public Table this[string key]
+        {
+            get
+            {
+                return this.namedTables[key];
+            }
+        }
+
+        public Type Type
+        {
+            get
+            {
+                return this.type;
+            }
+        }
+
+        private sealed class FieldInstanceSetter
+        {
+            private MyObject instance;
+            private FieldInfo field;
+            private Guid id;
+            private IDbTransaction trx;
+
+            public FieldInstanceSetter(IDbTransaction trx, MyObject instance, FieldInfo field, Guid id)
+            {
+                this.trx = trx;
+                this.instance = instance;
+                this.field = field;
+                this.id = id;
+            }
+
+            public void Flush()
+            {
+                this.SetInstanceToInstance(this.trx, this.instance, this.field, this.id);
+            }
+
+            private void SetInstanceToInstance(IDbTransaction trx, MyObject instance, FieldInfo field, Guid id)
+            {
+                try
+                {
+                    Finder finder = new Finder();
+                    MyObject obj2;
+                    if (field.FieldType.IsInterface)
+                        obj2 = finder.FindById(typeof(MyObject), id, trx);
+                    else
+                        obj2 = finder.FindById(field.FieldType, id, trx);
+
+                    field.SetValue(instance, obj2);
+                }
+                catch
+                {
+                    field.SetValue(instance, null);
+                }
+            }
+        }
+
+        private sealed class PropertyInstanceSetter
+        {
+            private MyObject instance;
+            private Guid id;
+            private PropertyInfo property;
+            private IDbTransaction trx;
+
+            public PropertyInstanceSetter(IDbTransaction trx, MyObject instance, PropertyInfo property, Guid id)
+            {
+                this.trx = trx;
+                this.instance = instance;
+                this.property = property;
+                this.id = id;
+            }
+
+            public void Flush()
+            {
+                this.SetInstanceToInstance(this.trx, this.instance, this.property, this.id);
+            }
+
+            private void SetInstanceToInstance(IDbTransaction trx, MyObject instance, PropertyInfo property, Guid id)
+            {
+                try
+                {
+                    Finder finder = new Finder();
+                    MyObject obj2;
+                    if (property.PropertyType.IsInterface)
+                        obj2 = finder.FindById(typeof(MyObject), id, trx);
+                    else
+                        obj2 = finder.FindById(property.PropertyType, id, trx);
+                    
+                    property.SetValue(instance, obj2, null);
+                }
+                catch
+                {
+                    property.SetValue(instance, null, null);
+                }
+            }
+        }
+    }
+}
