@@ -17,9 +17,9 @@ namespace ZALNOMEX {namespace LightOne{
             this.className = className;
             this.id = id.ToString();
         }
-        [Data.DBField("id")]
+        [DBField("id")]
         string id;
-        [Data.DBField("class_name")]
+        [DBField("class_name")]
         string className;
 
         public Guid Id
