@@ -56,7 +56,7 @@ namespace ZALNOMEX.LightOne
                     eng.CommandText = tableName;
                     eng.CommandType = CommandType.TableDirect;
                 }
-                catch (ArgumentOutOfRangeException)
+                catch (ArgumentException)
                 {
                     Configuration config = Configuration.Instance();
 
