@@ -599,6 +599,8 @@ namespace ZALNOMEX.LightOne
                             else
                                 throw new OperationCanceledException("MyObject.Load(IDbTransaction)\nThe current instance can't be loaded.");
                         }
+                        ios.SuppressKeyOnDependantTables();
+                        ios.SetValuesToInstance(this, trx);
                     }
                     else
                     {
