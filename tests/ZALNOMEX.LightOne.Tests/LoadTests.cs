@@ -1,0 +1,44 @@
+using System;
+using Xunit;
+using ZALNOMEX.LightOne.Data;
+
+namespace ZALNOMEX.LightOne.Tests
+{
+    public class LoadTests
+    {
+        const string InsertPerson = "INSERT INTO person (id, class_name, last_persistence, name, salary, level, grade, mentor_id) " +
+            "VALUES ({0}, 'ZALNOMEX.LightOne.Tests.Person', NOW(6), {1}, 1500.50, 2, NULL, {2})";
+
+        [Fact]
+        public void LoadFillsANeverCachedInstanceFromItsRow()
+        {
+            Guid mentorId = Guid.NewGuid(), id = Guid.NewGuid();
+            using (DBEngine dbe = DBEngine.GetInstance())
+            {
+                dbe.ExecuteNonQuery(InsertPerson, mentorId.ToString(), "Mentor", null);
+                dbe.ExecuteNonQuery(InsertPerson, id.ToString(), "Raw", mentorId.ToString());
+            }
+            var person = new Person(id);
+            int loading = 0, loaded = 0;
+            person.Loading += (sender, trx) => loading++;
+            person.Loaded += (sender, trx) => loaded++;
+
+            person.Load();
+
+            Assert.Equal("Raw", person.Name);
+            Assert.Equal(1500.50M, person.Salary);
+            Assert.Equal(Level.Senior, person.Level);
+            Assert.Null(person.Grade);
+            Assert.Equal(mentorId, person.Mentor.Id);
+            Assert.Equal("Mentor", person.Mentor.Name);
+            Assert.Equal(1, loading);
+            Assert.Equal(1, loaded);
+        }
+
+        [Fact]
+        public void LoadOfAnIdWithNoRowFails()
+        {
+            Assert.Throws<OperationCanceledException>(() => new Person(Guid.NewGuid()).Load());
+        }
+    }
+}

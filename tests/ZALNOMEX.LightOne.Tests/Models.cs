@@ -1,0 +1,63 @@
+using System;
+using System.Data;
+using ZALNOMEX.LightOne.Cache;
+using ZALNOMEX.LightOne.ComponentModel;
+
+namespace ZALNOMEX.LightOne.Tests
+{
+    public enum Level
+    {
+        [EnumDescription("Junior")]
+        Junior = 1,
+        Senior = 2
+    }
+
+    [DBTable("person")]
+    public class Person : MyObject<Person>, ISave<Person>, ILoad<Person>, IDelete<Person>
+    {
+        public Person() { }
+        public Person(Guid id) : base(id) { }
+
+        [DBField("name")] public string Name { get; set; }
+        [DBField("salary")] public decimal Salary { get; set; }
+        [DBField("level")] public Level Level { get; set; }
+        [DBField("grade")] public Level? Grade { get; set; }
+        [DBField("mentor_id")] public Person Mentor { get; set; }
+        [DBField("buddy_id")] public Lazy<Person> Buddy { get; set; }
+
+        public new void Save() { base.Save(); }
+        public new void Save(IDbTransaction trx) { base.Save(trx); }
+        public new void Load() { base.Load(); }
+        public new void Load(IDbTransaction trx) { base.Load(trx); }
+        public new void Delete() { base.Delete(); }
+        public new void Delete(IDbTransaction trx) { base.Delete(trx); }
+    }
+
+    [DBTable("employee")]
+    public class Employee : Person
+    {
+        [DBField("company")] public string Company { get; set; }
+    }
+
+    [DBTable("note")]
+    public class Note : MyDataObject<Note>, ISave<Note>, ILoad<Note>
+    {
+        [DBField("text")] public string Text { get; set; }
+        [DBField("author")] [SupressNotifyPropertyChange] public string Author { get; set; }
+
+        public new void Save() { base.Save(); }
+        public new void Save(IDbTransaction trx) { base.Save(trx); }
+        public new void Load() { base.Load(); }
+        public new void Load(IDbTransaction trx) { base.Load(trx); }
+    }
+
+    [Cacheable(LifeTime = 2)]
+    [DBTable("cached_item")]
+    public class CachedItem : MyObject<CachedItem>, ISave<CachedItem>
+    {
+        [DBField("name")] public string Name { get; set; }
+
+        public new void Save() { base.Save(); }
+        public new void Save(IDbTransaction trx) { base.Save(trx); }
+    }
+}

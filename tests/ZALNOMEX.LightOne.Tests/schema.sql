@@ -1,0 +1,38 @@
+-- Tables of the test-only models (Models.cs), loaded by db/setup.sh into lightone_test and lightone_test2.
+DROP TABLE IF EXISTS person;
+DROP TABLE IF EXISTS employee;
+DROP TABLE IF EXISTS note;
+DROP TABLE IF EXISTS cached_item;
+
+CREATE TABLE person (
+    id CHAR(36) NOT NULL PRIMARY KEY,
+    class_name VARCHAR(255) NOT NULL,
+    last_persistence DATETIME(6) NOT NULL,
+    name VARCHAR(20) NOT NULL,
+    salary DECIMAL(10,2) NOT NULL,
+    level INT NOT NULL,
+    grade INT NULL,
+    mentor_id CHAR(36) NULL,
+    buddy_id CHAR(36) NULL
+);
+
+CREATE TABLE employee (
+    id CHAR(36) NOT NULL PRIMARY KEY,
+    class_name VARCHAR(255) NOT NULL,
+    company VARCHAR(80) NULL
+);
+
+CREATE TABLE note (
+    id CHAR(36) NOT NULL PRIMARY KEY,
+    class_name VARCHAR(255) NOT NULL,
+    last_persistence DATETIME(6) NOT NULL,
+    text VARCHAR(200) NULL,
+    author VARCHAR(50) NULL
+);
+
+CREATE TABLE cached_item (
+    id CHAR(36) NOT NULL PRIMARY KEY,
+    class_name VARCHAR(255) NOT NULL,
+    last_persistence DATETIME(6) NOT NULL,
+    name VARCHAR(50) NULL
+);
