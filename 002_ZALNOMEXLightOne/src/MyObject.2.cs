@@ -45,7 +45,7 @@ namespace ZALNOMEX.LightOne
 		
 		public static T[] FindById(Guid[] ids)
 		{
-			return FindById(typeof(T), ids) as T[];
+			return Array.ConvertAll(FindById(typeof(T), ids), found => found as T);
 		}
 		
 		public static T[] FindBySql(string sql, params object[] args)
