@@ -18,6 +18,13 @@ namespace ZALNOMEX.LightOne.Tests
         public Person() { }
         public Person(Guid id) : base(id) { }
 
+        public static Person Stored(string name)
+        {
+            var person = new Person { Name = name, Level = Level.Junior };
+            person.Save();
+            return person;
+        }
+
         [DBField("name")] public string Name { get; set; }
         [DBField("salary")] public decimal Salary { get; set; }
         [DBField("level")] public Level Level { get; set; }
