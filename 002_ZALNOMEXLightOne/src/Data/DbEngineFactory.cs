@@ -78,7 +78,7 @@ namespace ZALNOMEX.LightOne.Data
             }
         }
 
-        private static DbConnection NewConnection()
+        private static DbConnection NewConnection(ConnectionStringSettings setting)
         {
             try
             {
@@ -99,7 +99,7 @@ namespace ZALNOMEX.LightOne.Data
         {
             lock (locker)
             {
-                DBEngine dbe = new DBEngine(NewConnection());
+                DBEngine dbe = new DBEngine(NewConnection(setting));
                 DBEngineFactory.dbe = new WeakReference<DBEngine>(dbe);
                 GC.KeepAlive(DBEngineFactory.dbe);
                 return dbe;
@@ -111,7 +111,7 @@ namespace ZALNOMEX.LightOne.Data
             lock (locker)
             {
                 SetFactoryConfig(setting);
-                DBEngine dbe = new DBEngine(NewConnection());
+                DBEngine dbe = new DBEngine(NewConnection(setting));
                 DBEngineFactory.dbe = new WeakReference<DBEngine>(dbe);
                 GC.KeepAlive(DBEngineFactory.dbe);
                 return dbe;
