@@ -6,6 +6,7 @@ using System.Data;
 using System.ComponentModel;
 
 using ZALNOMEX.LightOne.Cache;
+using ZALNOMEX.LightOne.ComponentModel;
 using ZALNOMEX.LightOne.Data;
 
 namespace ZALNOMEX.LightOne
@@ -612,10 +613,15 @@ namespace ZALNOMEX.LightOne
                             myObjectFields = currentType.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
                             foreach (FieldInfo field in myObjectFields)
                             {
-                                field.SetValue(this, field.GetValue(cacheMyObject));
+                                // The instance keeps its own event subscribers.
+                                if (!typeof(Delegate).IsAssignableFrom(field.FieldType))
+                                    field.SetValue(this, field.GetValue(cacheMyObject));
                             }
                         }
                     }
+                    foreach (PropertyInfo property in this.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
+                        if (!SupressNotifyPropertyChangeAttribute.IsDefined(property))
+                            this.CallPropertyChanged(property.Name);
 
                     this.OnLoaded(trx);
                     if (Loaded != null) Loaded(this, trx);
