@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Xunit;
 using ZALNOMEX.LightOne.Data;
 
@@ -39,6 +40,20 @@ namespace ZALNOMEX.LightOne.Tests
         public void LoadOfAnIdWithNoRowFails()
         {
             Assert.Throws<OperationCanceledException>(() => new Person(Guid.NewGuid()).Load());
+        }
+
+        [Fact]
+        public void LoadRaisesPropertyChangedButNotForSuppressedProperties()
+        {
+            var note = new Note { Text = "text", Author = "author" };
+            note.Save();
+            var heard = new List<string>();
+            note.PropertyChanged += (sender, e) => heard.Add(e.PropertyName);
+
+            note.Load();
+
+            Assert.Contains("Text", heard);
+            Assert.DoesNotContain("Author", heard);
         }
     }
 }
