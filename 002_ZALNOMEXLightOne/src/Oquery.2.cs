@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 
 namespace ZALNOMEX.LightOne
 {
@@ -8,6 +9,9 @@ namespace ZALNOMEX.LightOne
     /// <typeparam name="T">Type to seek.</typeparam>
     public sealed class Oquery<T> : Oquery where T : MyObject
     {
+        private string expression;
+        private Oquery inner;
+
         /// <summary>
         /// Creates an Oquery instance.
         /// </summary>
@@ -17,27 +21,36 @@ namespace ZALNOMEX.LightOne
         /// Creates an Oquery instance.
         /// </summary>
         /// <param name="expression">Expression to apply at where clause.</param>
-        public Oquery(string expression) : this() { }
+        public Oquery(string expression) : this() { this.expression = expression; }
 
         /// <summary>
         /// Creates an Oquery isntance containing inner Oqueries.
         /// </summary>
         /// <param name="inner">Oquery contained to express one or more issues to the query.</param>
-        public Oquery(Oquery inner) : this() { }
+        public Oquery(Oquery inner) : this() { this.inner = inner; }
 
         /// <summary>
         /// Creates an Oquery isntance containing inner Oqueries and an expression.
         /// </summary>
         /// <param name="inner">Oquery contained to express one or more issues to the query.</param>
-        public Oquery(string expression, Oquery inner) : this() { }
+        public Oquery(string expression, Oquery inner) : this()
+        {
+            this.expression = expression;
+            this.inner = inner;
+        }
 
         /// <summary>
         /// Builds a sql expression.
         /// </summary>
-        /// <returns>Returns an instance of StringBuilder containing the sql expression generated.</returns>
+        /// <returns>Returns the sql expression generated.</returns>
         public override string ToSqlString()
         {
-            throw new Exception("The method or operation is not implemented.");
+            StringBuilder sql = new StringBuilder().AppendFormat(BASE_SELECT, MetadataReader.ExtractMainTable(typeof(T)));
+            if (expression != null)
+                sql.Append(" WHERE ").Append(expression);
+            if (inner != null)
+                sql.Append(" UNION ").Append(inner.ToSqlString());
+            return sql.ToString();
         }
     }
 }
