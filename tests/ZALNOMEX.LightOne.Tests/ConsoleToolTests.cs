@@ -15,20 +15,14 @@ namespace ZALNOMEX.LightOne.Tests
             typeof(Album).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] });
         }
 
-        static object Scalar(string sql, params object[] args)
-        {
-            using (DBEngine dbe = DBEngine.GetInstance())
-                return dbe.ExecuteScalar(sql, args);
-        }
-
         [Fact]
         public void SavesTheAlbumOfIraAndPop()
         {
-            long before = Convert.ToInt64(Scalar("SELECT COUNT(*) FROM album"));
+            long before = Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM album"));
 
             RunProgram();
 
-            Assert.Equal(before + 1, Convert.ToInt64(Scalar("SELECT COUNT(*) FROM album")));
+            Assert.Equal(before + 1, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM album")));
             using (DBEngine dbe = DBEngine.GetInstance())
             using (var row = dbe.ExecuteReader(
                 "SELECT al.title, al.price, ar.name, g.name FROM album al JOIN artist ar ON ar.id = al.artist_id " +
@@ -45,8 +39,8 @@ namespace ZALNOMEX.LightOne.Tests
         [Fact]
         public void WithoutTheArtistNoAlbumIsSaved()
         {
-            long before = Convert.ToInt64(Scalar("SELECT COUNT(*) FROM album"));
-            Scalar("UPDATE artist SET name = {0} WHERE name = {1}", "Ira (renamed)", "Ira!");
+            long before = Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM album"));
+            Db.Scalar("UPDATE artist SET name = {0} WHERE name = {1}", "Ira (renamed)", "Ira!");
             try
             {
                 var ex = Assert.Throws<TargetInvocationException>(() => RunProgram());
@@ -54,9 +48,9 @@ namespace ZALNOMEX.LightOne.Tests
             }
             finally
             {
-                Scalar("UPDATE artist SET name = {0} WHERE name = {1}", "Ira!", "Ira (renamed)");
+                Db.Scalar("UPDATE artist SET name = {0} WHERE name = {1}", "Ira!", "Ira (renamed)");
             }
-            Assert.Equal(before, Convert.ToInt64(Scalar("SELECT COUNT(*) FROM album")));
+            Assert.Equal(before, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM album")));
         }
     }
 }

@@ -2,9 +2,24 @@ using System;
 using System.Data;
 using ZALNOMEX.LightOne.Cache;
 using ZALNOMEX.LightOne.ComponentModel;
+using ZALNOMEX.LightOne.Data;
 
 namespace ZALNOMEX.LightOne.Tests
 {
+    static class Db
+    {
+        public static object Scalar(string sql, params object[] args)
+        {
+            using (DBEngine dbe = DBEngine.GetInstance())
+                return dbe.ExecuteScalar(sql, args);
+        }
+
+        public static long Count(string table, Guid id)
+        {
+            return Convert.ToInt64(Scalar("SELECT COUNT(*) FROM " + table + " WHERE id = {0}", id.ToString()));
+        }
+    }
+
     public enum Level
     {
         [EnumDescription("Junior")]
