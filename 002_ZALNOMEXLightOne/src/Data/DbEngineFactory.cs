@@ -51,7 +51,8 @@ namespace ZALNOMEX.LightOne.Data
 				setting = ConfigurationManager.ConnectionStrings[stdCon];
                 factory = DbProviderFactories.GetFactory(setting.ProviderName);
                 DBEngine.DbProviderFactory = factory;
-                DBEngine.Setting = setting;
+                if (DBEngine.Setting == null) // a setting given by code before the first engine stays
+                    DBEngine.Setting = setting;
                 Configuration.Initialize(factory);
             }
             catch (ConfigurationErrorsException cex)
