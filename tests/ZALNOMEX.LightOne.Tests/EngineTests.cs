@@ -45,8 +45,8 @@ namespace ZALNOMEX.LightOne.Tests
             Assert.True(MetadataReader.GetFieldSchema<Person>("Grade").AllowNull);
         }
 
-        // Runs a command in an AppDomain whose config file is the test App.config with extra appSettings.
-        static string SqlSentWith(string appSettings)
+        // Runs the action with new static state: in an AppDomain whose config file is the test App.config with extra appSettings.
+        static string InNewDomain(CrossAppDomainDelegate action, string appSettings)
         {
             string config = Path.GetTempFileName();
             File.WriteAllText(config, File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile)
@@ -55,8 +55,8 @@ namespace ZALNOMEX.LightOne.Tests
                 new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
             try
             {
-                domain.DoCallBack(SendSql);
-                return (string)domain.GetData("sql");
+                domain.DoCallBack(action);
+                return (string)domain.GetData("result");
             }
             finally
             {
@@ -82,7 +82,7 @@ namespace ZALNOMEX.LightOne.Tests
                     ex = ex.InnerException;
                 sql = ex.Message;
             }
-            AppDomain.CurrentDomain.SetData("sql", sql);
+            AppDomain.CurrentDomain.SetData("result", sql);
         }
 
         [Theory]
@@ -93,31 +93,26 @@ namespace ZALNOMEX.LightOne.Tests
         [InlineData("<add key=\"SqlCaseTransform\" value=\"Sideways\" />", "SqlCaseTransform key is wrong.")]
         public void ConfigurationShapesTheSql(string appSettings, string expected)
         {
-            Assert.Equal(expected, SqlSentWith(appSettings));
+            Assert.Equal(expected, InNewDomain(SendSql, appSettings));
+        }
+
+        static void SaveWithASettingGivenByCode()
+        {
+            ConnectionStringSettings config = ConfigurationManager.ConnectionStrings["Test"];
+            DBEngine.Mode = ConnStringMode.Programmatically;
+            DBEngine.Setting = new ConnectionStringSettings("Second",
+                config.ConnectionString.Replace("lightone_test", "lightone_test2"), config.ProviderName);
+            Guid id = Person.Stored("Second").Id;
+            string result = Db.Count("person", id) + " in " + Db.Scalar("SELECT DATABASE()");
+            DBEngine.Mode = ConnStringMode.ConfigFile;
+            result += ", " + Db.Count("person", id) + " in " + Db.Scalar("SELECT DATABASE()");
+            AppDomain.CurrentDomain.SetData("result", result);
         }
 
         [Fact]
         public void ASettingGivenByCodeChoosesTheDatabase()
         {
-            ConnectionStringSettings config = ConfigurationManager.ConnectionStrings["Test"];
-            using (DBEngine dbe = DBEngine.GetInstance())
-                Assert.Equal("lightone_test", dbe.Database);
-            DBEngine.Mode = ConnStringMode.Programmatically;
-            DBEngine.Setting = new ConnectionStringSettings("Second",
-                config.ConnectionString.Replace("lightone_test", "lightone_test2"), config.ProviderName);
-            Person person;
-            try
-            {
-                person = Person.Stored("Second");
-                Assert.Equal(1, Db.Count("person", person.Id));
-            }
-            finally
-            {
-                DBEngine.Mode = ConnStringMode.ConfigFile;
-            }
-            Assert.Equal(0, Db.Count("person", person.Id));
-            using (DBEngine dbe = DBEngine.GetInstance())
-                Assert.Equal("lightone_test", dbe.Database);
+            Assert.Equal("1 in lightone_test2, 0 in lightone_test", InNewDomain(SaveWithASettingGivenByCode, ""));
         }
     }
 }
