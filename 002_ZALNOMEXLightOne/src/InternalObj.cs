@@ -91,13 +91,13 @@ namespace ZALNOMEX.LightOne
 
                 Task.WaitAll(Task.Factory.StartNew(() =>
                 {
-                    fieldInfos = from s in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                    fieldInfos = from s in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                                  where (s.Name == "lastPersistence" || DBFieldAttribute.IsDefined(s))
                                  select s;
                 }),
                 Task.Factory.StartNew(() =>
                 {
-                    propInfos = from s in type.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                    propInfos = from s in type.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                                 where DBFieldAttribute.IsDefined(s)
                                 select s;
                 }));
