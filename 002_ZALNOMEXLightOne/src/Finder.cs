@@ -36,7 +36,8 @@ namespace ZALNOMEX.LightOne
         {
             MyObjectsCache mocache = new MyObjectsCache(trx);
 
-            MyObject cached = mocache[id];
+            MyObject cached;
+            lock (locker) cached = mocache[id];
 
             if (cached == null)
             {
@@ -46,7 +47,10 @@ namespace ZALNOMEX.LightOne
                  */
                 InternalObj objModel = null;
                 if (type == typeof(MyObject))
-                    return new Finder().FindById(MetadataReader.GetRealTypeOf(type, id, trx), id, trx); //Recursivity to asure that if in some model the programmer use the direct instancesiation of MyObject the main classes still persists.
+                {
+                    lock (locker) type = MetadataReader.GetRealTypeOf(type, id, trx);
+                    return new Finder().FindById(type, id, trx); //Recursivity to asure that if in some model the programmer use the direct instancesiation of MyObject the main classes still persists.
+                }
                 objModel = InternalObjBuilder.GetReadStructure(type, DataOperations.Select);
                 /*
                  * Builds the query to the read operations. 
@@ -63,6 +67,7 @@ namespace ZALNOMEX.LightOne
                 cmd.CommandText = query.ToString();
                 try
                 {
+                    lock (locker)
                     using (IDataReader reader = cmd.ExecuteReader())
                     {
                         if (reader.Read())

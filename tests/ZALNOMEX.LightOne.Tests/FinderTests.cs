@@ -9,26 +9,33 @@ namespace ZALNOMEX.LightOne.Tests
     public class FinderTests
     {
         // An employee written by plain SQL, so that the first find reads it from the database.
-        static Guid InsertEmployee(string name, Person mentor, Person buddy)
+        static Guid InsertEmployee(string name, Person mentor, Person buddy, Person supervisor = null)
         {
             Guid id = Guid.NewGuid();
             Db.Scalar("INSERT INTO person (id, class_name, last_persistence, name, salary, level, grade, mentor_id, buddy_id) " +
                 "VALUES ({0}, {1}, NOW(6), {2}, 99.99, 2, 1, {3}, {4})", id.ToString(), typeof(Employee).FullName, name,
                 mentor.Id.ToString(), buddy.Id.ToString());
-            Db.Scalar("INSERT INTO employee (id, class_name, company) VALUES ({0}, {1}, 'ACME')", id.ToString(), typeof(Employee).FullName);
+            Db.Scalar("INSERT INTO employee (id, class_name, company, supervisor_id) VALUES ({0}, {1}, 'ACME', {2})", id.ToString(),
+                typeof(Employee).FullName, supervisor == null ? null : supervisor.Id.ToString());
             return id;
         }
 
         [Fact]
         public void TypedFindByIdReadsEveryKindOfMember()
         {
-            Person mentor = Person.Stored("Mentor"), buddy = Person.Stored("Buddy");
-            Guid id = InsertEmployee("Typed", mentor, buddy);
+            Person mentor = Person.Stored("Mentor"), buddy = Person.Stored("Buddy"), boss = Person.Stored("Boss");
+            Guid id = InsertEmployee("Typed", mentor, buddy, boss);
 
             var found = Assert.IsType<Employee>(MyObject<Person>.FindById(id));
 
-            Assert.Equal(new object[] { "Typed", 99.99M, Level.Senior, Level.Junior, "Mentor", "ACME" },
-                new object[] { found.Name, found.Salary, found.Level, found.Grade, found.Mentor.Name, found.Company });
+            Assert.Equal(new object[] { "Typed", 99.99M, Level.Senior, Level.Junior, "Mentor", "ACME", "Boss" },
+                new object[] { found.Name, found.Salary, found.Level, found.Grade, found.Mentor.Name, found.Company, found.Supervisor.Name });
+            // References at both levels of the hierarchy load at once; a single find can pass by chance.
+            for (int i = 0; i < 10; i++)
+            {
+                var other = (Employee)MyObject<Person>.FindById(InsertEmployee("Typed", mentor, buddy, boss));
+                Assert.Equal(new[] { "Mentor", "Boss" }, new[] { other.Mentor?.Name, other.Supervisor?.Name });
+            }
             Assert.Equal(buddy.Id, found.Buddy.Id);
             Person buddyValue = found.Buddy;
             Assert.Equal("Buddy", buddyValue.Name);

@@ -59,6 +59,7 @@ namespace ZALNOMEX.LightOne.Tests
     public class Employee : Person
     {
         [DBField("company")] public string Company { get; set; }
+        [DBField("supervisor_id")] public Person Supervisor { get; set; }
     }
 
     [DBTable("note")]

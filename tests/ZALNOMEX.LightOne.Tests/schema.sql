@@ -19,7 +19,8 @@ CREATE TABLE person (
 CREATE TABLE employee (
     id CHAR(36) NOT NULL PRIMARY KEY,
     class_name VARCHAR(255) NOT NULL,
-    company VARCHAR(80) NULL
+    company VARCHAR(80) NULL,
+    supervisor_id CHAR(36) NULL
 );
 
 CREATE TABLE note (
