@@ -79,6 +79,18 @@ namespace ZALNOMEX.LightOne.Tests
         }
 
         [Fact]
+        public void DeletingASubclassObjectLeavesNoRowInAnyOfItsTables()
+        {
+            var employee = new Employee { Name = "Gone too" };
+            employee.Save();
+
+            employee.Delete();
+
+            Assert.Equal(new long[] { 0, 0 }, new[] { Db.Count("person", employee.Id), Db.Count("employee", employee.Id) });
+            Assert.DoesNotContain(MyObject<Employee>.FindAll(), found => found.Id == employee.Id);
+        }
+
+        [Fact]
         public void DataObjectFindsAndDeletesById()
         {
             var note = new Note { Text = "data object" };

@@ -1,6 +1,6 @@
 -- Tables of the test-only models (Models.cs), loaded by db/setup.sh into lightone_test and lightone_test2.
-DROP TABLE IF EXISTS person;
 DROP TABLE IF EXISTS employee;
+DROP TABLE IF EXISTS person;
 DROP TABLE IF EXISTS note;
 DROP TABLE IF EXISTS cached_item;
 
@@ -20,7 +20,8 @@ CREATE TABLE employee (
     id CHAR(36) NOT NULL PRIMARY KEY,
     class_name VARCHAR(255) NOT NULL,
     company VARCHAR(80) NULL,
-    supervisor_id CHAR(36) NULL
+    supervisor_id CHAR(36) NULL,
+    FOREIGN KEY (id) REFERENCES person (id) ON DELETE CASCADE
 );
 
 CREATE TABLE note (
