@@ -49,7 +49,9 @@ namespace ZALNOMEX.LightOne
 
         public object Clone()
         {
-            object obj2 = this.MemberwiseClone();
+            InternalObj obj2 = (InternalObj)this.MemberwiseClone();
+            obj2.indexedTables = this.indexedTables.ConvertAll(t => (Table)t.Clone());
+            obj2.namedTables = obj2.indexedTables.ToDictionary(t => t.Name);
             return obj2;
         }
 

@@ -276,7 +276,7 @@ namespace ZALNOMEX.LightOne
                      */
 
                     cache.Add(objModel);
-                    return objModel;
+                    return cache[startType.FullName];
                 }
             }
             finally

@@ -1,11 +1,12 @@
 /*
  * Holds the fields of one database table as an ordered collection that can be looked up by
  * position or by field name. The list and the dictionary are kept in step on every add and remove.
- * Adding a field assigns its Index to its list position. Clone is shallow, so a copy shares both
- * collections with the original.
+ * Adding a field assigns its Index to its list position. Clone copies the fields, so a copy's
+ * values and collections are its own.
  */
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.CompilerServices;
 
 namespace ZALNOMEX.LightOne
@@ -175,12 +176,14 @@ namespace ZALNOMEX.LightOne
             return this.indexedFields.GetEnumerator();
         }
         /// <summary>
-        /// MemberwiseClone copies references, so adding to or removing from the clone also changes
-        /// the original.
+        /// Copies each field, so that adding to, removing from or setting values on the clone leaves
+        /// the original as it is.
         /// </summary>
         public object Clone()
         {
             Table clone = (Table)MemberwiseClone();
+            clone.indexedFields = this.indexedFields.ConvertAll(f => (Field)f.Clone());
+            clone.namedFields = clone.indexedFields.ToDictionary(f => f.Name);
             return clone;
         }
 
