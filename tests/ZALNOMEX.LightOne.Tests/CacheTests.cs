@@ -20,6 +20,9 @@ namespace ZALNOMEX.LightOne.Tests
             Guid id = StoredThenRenamedBySql("cached").Id;
 
             Assert.Equal("cached", MyObject<CachedItem>.FindById(id).Name);
+            // Edits of a found object stay out of the cache.
+            MyObject<CachedItem>.FindById(id).Name = "edited";
+            Assert.Equal("cached", MyObject<CachedItem>.FindById(id).Name);
 
             Db.Scalar("UPDATE cached_item SET last_persistence = last_persistence + INTERVAL 1 SECOND WHERE id = {0}", id.ToString());
             Assert.Equal("changed", MyObject<CachedItem>.FindById(id).Name);

@@ -37,6 +37,15 @@ namespace ZALNOMEX.LightOne.Cache
         private static Dictionary<Guid, MyObject> strongCache = new Dictionary<Guid, MyObject>();
         private static Dictionary<Guid, WeakReference<MyObject>> weakCache = new Dictionary<Guid, WeakReference<MyObject>>();
         /// <summary>
+        /// Guards both static dictionaries, which the scheduled-removal threads, the finalizer and
+        /// every transaction's cache use at once.
+        /// </summary>
+        private static object locker = new object();
+        /// <summary>
+        /// The latest scheduled-removal thread of each key; an older one leaves the entry alone.
+        /// </summary>
+        private static Dictionary<Guid, Thread> expiries = new Dictionary<Guid, Thread>();
+        /// <summary>
         /// The transaction is set by the constructor and cleared by Dispose.
         /// </summary>
         private MyDbTransaction trx;
@@ -47,11 +56,12 @@ namespace ZALNOMEX.LightOne.Cache
         {
             // The lookup order is strong cache, then weak cache, then trx.Slot. An entry that the
             // database reports as outdated is removed and yields null without falling through to
-            // the Slot. A valid entry is written into the Slot, replacing any entry with the same
-            // key, and the Slot's copy is returned. Any exception, including a key the Slot does
-            // not hold, is caught and returns null.
+            // the Slot. A clone of a valid entry is written into the Slot, replacing any entry with
+            // the same key, and returned, so that no transaction edits the cached copy. Any
+            // exception, including a key the Slot does not hold, is caught and returns null.
             get
             {
+                lock (locker)
                 try
                 {
                     MyObject clone = null;
@@ -63,7 +73,7 @@ namespace ZALNOMEX.LightOne.Cache
                         // verification query.
                         if (!Blurred(strongCache[key]))
                         {
-                            clone = strongCache[key];
+                            clone = strongCache[key].Clone(key);
                         }
                         else
                         {
@@ -78,7 +88,7 @@ namespace ZALNOMEX.LightOne.Cache
                         // would fail when it reads null.GetType().
                         if (weakCache[key].IsAlive && !Blurred(weakCache[key].Target))
                         {
-                            clone = weakCache[key].Target;
+                            clone = weakCache[key].Target.Clone(key);
                         }
                         else
                         {
@@ -102,8 +112,8 @@ namespace ZALNOMEX.LightOne.Cache
                         trx.Slot.Add(clone);
                     }
                     
-                    // Return a clone from trx.Slot related to transaction iVolved
-                    return trx.Slot[key];
+                    // Return the clone now in trx.Slot related to transaction iVolved
+                    return clone;
                 }
                 catch
                 {
@@ -144,6 +154,7 @@ namespace ZALNOMEX.LightOne.Cache
             // The finalizer prunes weak entries whose targets were collected, as well as any entry
             // keyed by Guid.Empty. The keys are copied first because removing entries while
             // enumerating Keys throws. Every exception is swallowed, both per key and overall.
+            lock (locker)
             try
             {
                 // Copy the key guids of the weakCache
@@ -183,10 +194,11 @@ namespace ZALNOMEX.LightOne.Cache
         /// </summary>
         private void trx_Commited(object sender, EventArgs e)
         {
-            //Enumerate all objects in Slot
+            //Enumerate all objects in Slot; a Cacheable object of Weak mode goes to the weak cache
+            lock (locker)
             foreach (WeakReference<MyObject> _clone in trx.Slot)
             {
-                if (_clone.IsAlive && CacheableAttribute.IsDefined(_clone.Target))
+                if (_clone.IsAlive && CacheableAttribute.IsDefined(_clone.Target) && CacheableAttribute.GetDefinedAttribute(_clone.Target.GetType()).Mode == CacheMode.Strong)
                 {
                     AddToStrongCache(_clone.Target);
                 }
@@ -202,14 +214,15 @@ namespace ZALNOMEX.LightOne.Cache
         private void AddToStrongCache(MyObject item)
         {
             // A new key stores a clone and schedules its expiry. An existing key is overwritten
-            // with the item itself rather than a clone, and its expiry is not rescheduled.
+            // with a clone too, and its expiry is not rescheduled.
             // Failures are swallowed, so the method never throws.
+            lock (locker)
             try
             {
                 // Check if an object exists in the item, then update.
                 if (strongCache.ContainsKey(item.Id))
                 {
-                    strongCache[item.Id] = item;
+                    strongCache[item.Id] = item.Clone(item.Id);
                 }
                 else
                 {
@@ -220,16 +233,17 @@ namespace ZALNOMEX.LightOne.Cache
             catch { }
         }
         /// <summary>
-        /// An existing key takes the caller's reference as given. A new key stores a weak reference
-        /// to a clone of the target. Exceptions, such as a collected target, are swallowed.
+        /// Either key stores a weak reference to a clone of the target. Exceptions, such as a
+        /// collected target, are swallowed.
         /// </summary>
         private void AddToWeakCache(Guid key, WeakReference<MyObject> item)
         {
+            lock (locker)
             try
             {
                 if (weakCache.ContainsKey(key))
                 {
-                    weakCache[key] = item;
+                    weakCache[key] = new WeakReference<MyObject>(item.Target.Clone(key));
                     GC.KeepAlive(item);
                 }
                 else
@@ -273,6 +287,7 @@ namespace ZALNOMEX.LightOne.Cache
                 RemoveSheduleArgs threadArgs;
                 threadArgs.key = key;
                 threadArgs.milliseconds = (seconds * 1000);
+                expiries[key] = task;
                 task.Start(threadArgs);
             }
         }
@@ -281,9 +296,14 @@ namespace ZALNOMEX.LightOne.Cache
             try
             {
                 Thread.Sleep(((RemoveSheduleArgs)removeSheduleArgs).milliseconds);
-                // Removal is done by key only, so an entry that was replaced for the same Id
-                // during the wait is removed as well.
-                MyObjectsCache.strongCache.Remove(((RemoveSheduleArgs)removeSheduleArgs).key);
+                // An entry updated for the same Id during the wait is removed as well, but one
+                // removed and added again has a later thread of its own.
+                lock (locker)
+                    if (expiries[((RemoveSheduleArgs)removeSheduleArgs).key] == Thread.CurrentThread)
+                    {
+                        MyObjectsCache.strongCache.Remove(((RemoveSheduleArgs)removeSheduleArgs).key);
+                        expiries.Remove(((RemoveSheduleArgs)removeSheduleArgs).key);
+                    }
             }
             catch { }
         }
@@ -318,8 +338,11 @@ namespace ZALNOMEX.LightOne.Cache
         /// </summary>
         public void Clear()
         {
-            strongCache.Clear();
-            weakCache.Clear();
+            lock (locker)
+            {
+                strongCache.Clear();
+                weakCache.Clear();
+            }
             trx.Slot.Clear();
         }
         public bool Contains(MyObject item)
@@ -333,19 +356,21 @@ namespace ZALNOMEX.LightOne.Cache
         }
         public bool Remove(MyObject item)
         {
-            // The || operator stops at the first store that held the Id, so an object cached in
-            // both the strong cache and the Slot leaves the Slot untouched.
-            return strongCache.Remove(item.Id) || weakCache.Remove(item.Id) || trx.Slot.Remove(item);
+            // The | operator removes the Id from every store that holds it.
+            lock (locker)
+                return strongCache.Remove(item.Id) | weakCache.Remove(item.Id) | trx.Slot.Remove(item);
         }
         public bool ContainsKey(Guid key)
         {
             // Returns true if any of the three stores holds the key, without checking whether the
             // copy is outdated.
-            return strongCache.ContainsKey(key) || trx.Slot.ConstainsKey(key) || weakCache.ContainsKey(key);
+            lock (locker)
+                return strongCache.ContainsKey(key) || trx.Slot.ConstainsKey(key) || weakCache.ContainsKey(key);
         }
         public bool RemoveKey(Guid key)
         {
-            return strongCache.Remove(key) || weakCache.Remove(key) || trx.Slot.RemoveKey(key);
+            lock (locker)
+                return strongCache.Remove(key) | weakCache.Remove(key) | trx.Slot.RemoveKey(key);
         }
         /// <summary>
         /// Builds the query once per type and reuses it from SelectQueryCache. It uses the first
@@ -406,10 +431,13 @@ namespace ZALNOMEX.LightOne.Cache
         #endregion
         #region IDisposable Members
         /// <summary>
-        /// Only the transaction link is dropped, while the static caches keep their entries.
+        /// Only the transaction link and its Commited handler are dropped, while the static caches
+        /// keep their entries.
         /// </summary>
         public void Dispose()
         {
+            if (this.trx != null)
+                this.trx.Commited -= new EventHandler(trx_Commited);
             this.trx = null;
         }
         #endregion

@@ -122,7 +122,7 @@ namespace ZALNOMEX.LightOne.Cache
         {
             lock (locker)
             {
-                return (IEnumerator<KeyValuePair<String, StringBuilder>>)queries.GetEnumerator();
+                return new List<KeyValuePair<String, StringBuilder>>(queries).GetEnumerator(); // a copy, read outside the lock
             }
         }
 
@@ -130,7 +130,7 @@ namespace ZALNOMEX.LightOne.Cache
         {
             lock (locker)
             {
-                return (System.Collections.IEnumerator)queries.GetEnumerator();
+                return new List<KeyValuePair<String, StringBuilder>>(queries).GetEnumerator();
             }
         }
 

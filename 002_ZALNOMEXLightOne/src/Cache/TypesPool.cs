@@ -88,12 +88,12 @@ namespace ZALNOMEX.LightOne.Cache
             {
                 foreach (string str in paths)
                 {
-                    list.Add(str);
                     try
                     {
                         if (!string.IsNullOrEmpty(str))
                         {
                             string[] dirs = Directory.GetDirectories(str);
+                            list.Add(str); // only a folder that can be read
                             if (dirs.Length > 0)
                                 list.AddRange(GetFolderTree(dirs));
                         }
@@ -106,7 +106,16 @@ namespace ZALNOMEX.LightOne.Cache
 
         private static void FillList(IDictionary<string, Type> list, Assembly assembly)
         {
-            foreach (Type model in assembly.GetTypes())
+            Type[] types;
+            try
+            {
+                types = assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                types = ex.Types.Where(t => t != null).ToArray(); // the types that could be loaded
+            }
+            foreach (Type model in types)
             {
                 if(model.GetInterface(typeof(IMyObject).FullName) != null)
                     if(!classes.ContainsKey(model.FullName))
@@ -175,7 +184,7 @@ namespace ZALNOMEX.LightOne.Cache
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
         {
-            return classes.GetEnumerator();
+            return classes.Values.GetEnumerator();
         }
     }
 }

@@ -82,7 +82,7 @@ namespace ZALNOMEX.LightOne.Cache
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return structures.GetEnumerator();
+            return structures.Values.GetEnumerator();
         }
     }
 }
