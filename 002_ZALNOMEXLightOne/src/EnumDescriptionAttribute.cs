@@ -64,9 +64,10 @@ namespace ZALNOMEX.LightOne
         /// <remarks>Before calls any function of this class always first checks whether there is a change. <seealso cref="EnumDescriptionAttribute.GetDefinedAttribute(object)"/></remarks>
         public static bool IsDefined(object value)
         {
-            // This checks attributes declared on the value's type itself, not on the enum member
-            // field that both GetDefinedAttribute overloads read.
-            return value.GetType().GetCustomAttributes(typeof(EnumDescriptionAttribute), false).Length > 0;
+            // This checks the enum member field that both GetDefinedAttribute overloads read; a value
+            // that matches no single member has none.
+            FieldInfo field = value.GetType().GetField(Enum.GetName(value.GetType(), value) ?? String.Empty);
+            return field != null && field.GetCustomAttributes(typeof(EnumDescriptionAttribute), false).Length > 0;
         }
         /// <summary>
         /// Gets a collection of EnumDescriptionAttribute.

@@ -196,7 +196,8 @@ namespace ZALNOMEX.LightOne
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Equal objects, that is with the same saved id, give the same hash code.
+            return this.Id == Guid.Empty ? base.GetHashCode() : id.GetHashCode();
         }
 
         public override bool Equals(object obj)
@@ -224,14 +225,12 @@ namespace ZALNOMEX.LightOne
         /// Verifies if is equals
         /// </summary>
         /// <param name="obj">the object to be verified</param>
-        /// <returns>true (zero) or false (-1)</returns>
+        /// <returns>zero when equal, else the order of the ids</returns>
         public int CompareTo(object obj)
         {
             if (obj is MyObject)
             {
-                return (this.Id == ((MyObject)obj).Id)
-                    ? 0
-                    : -1;
+                return this.Id.CompareTo(((MyObject)obj).Id);
             }
             return -2;
         }
@@ -280,7 +279,7 @@ namespace ZALNOMEX.LightOne
         {
             return other == null                     
                     ? false                         // retorna falso se estiver comparando com null
-                    : (other.id == this.id);        // senão, retorna um resultado direto das comparações
+                    : this.Equals((object)other);   // senão, compara como Equals(object)
         }
 
         #endregion
@@ -437,7 +436,7 @@ namespace ZALNOMEX.LightOne
 
             List<KeyValuePair<Guid, String>> ids = new List<KeyValuePair<Guid, String>>();
 
-            DBEngine dbe = DBEngine.GetInstance();
+            using (DBEngine dbe = DBEngine.GetInstance())
             using (IDataReader dr = dbe.ExecuteReader(sql, args))
             {
                 while (dr.Read())
@@ -462,6 +461,7 @@ namespace ZALNOMEX.LightOne
         private static StringBuilder EvalUnionSelect(Type type)
         {
             DBEngine dbe = DBEngine.GetInstance();
+            dbe.Dispose(); // the engine is only needed to load the configuration
             Configuration c = Configuration.Instance();
 
             VerifyIsIMyObject(type);
@@ -489,7 +489,7 @@ namespace ZALNOMEX.LightOne
 
         protected void Save()
         {
-            DBEngine dbe = DBEngine.GetInstance();
+            using (DBEngine dbe = DBEngine.GetInstance())
             using (IDbTransaction trx = dbe.BeginTransaction())
             {
                 DateTime lastPersistence = this.lastPersistence;
@@ -505,11 +505,11 @@ namespace ZALNOMEX.LightOne
                     throw new OperationCanceledException("MyObject.Save()\n" + ex.Message, ex);
                 }
             }
-            dbe.Dispose();
         }
 
         protected void Save(IDbTransaction trx)
         {
+            string id = this.id;
             try
             {
                 this.OnSaving(trx);
@@ -535,8 +535,8 @@ namespace ZALNOMEX.LightOne
             }
             catch (Exception ex)
             {
-                id = Guid.Empty.ToString();
-                
+                this.id = id;
+
                 throw new OperationCanceledException("MyObject.Save(IdbTransaction)\n" + ex.Message, ex);
             }
         }
@@ -548,7 +548,7 @@ namespace ZALNOMEX.LightOne
         {
             if (id != String.Empty)
             {
-                DBEngine dbe = DBEngine.GetInstance();
+                using (DBEngine dbe = DBEngine.GetInstance())
                 using (IDbTransaction trx = dbe.BeginTransaction())
                 {
                     try
@@ -562,7 +562,6 @@ namespace ZALNOMEX.LightOne
                         throw new OperationCanceledException("MyObject.Load()\n" + ex.Message, ex);
                     }
                 }
-                dbe.Dispose();
             }
         }
 
@@ -648,7 +647,7 @@ namespace ZALNOMEX.LightOne
         internal void Delete_(IDbTransaction trx) { this.Delete(trx); }
         protected void Delete()
         {
-            DBEngine dbe = DBEngine.GetInstance();
+            using (DBEngine dbe = DBEngine.GetInstance())
             using (IDbTransaction trx = dbe.BeginTransaction())
             {
                 try
@@ -664,7 +663,6 @@ namespace ZALNOMEX.LightOne
                     throw new OperationCanceledException("MyObject.Delete()\n" + ex.Message, ex);
                 }
             }
-            dbe.Dispose();
         }
 
         protected void Delete(IDbTransaction trx)

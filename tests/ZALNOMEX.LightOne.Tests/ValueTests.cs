@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using Xunit;
 
@@ -13,6 +14,8 @@ namespace ZALNOMEX.LightOne.Tests
             Assert.Empty(EnumDescriptionAttribute.GetDefinedAttribute(Level.Senior));
             Assert.Equal("Junior", EnumDescriptionAttribute.GetDefinedAttribute(Level.Junior, new CultureInfo("pt-BR")).Description);
             Assert.Null(EnumDescriptionAttribute.GetDefinedAttribute(Level.Senior, new CultureInfo("pt-BR")));
+            Assert.True(EnumDescriptionAttribute.IsDefined(Level.Junior));
+            Assert.False(EnumDescriptionAttribute.IsDefined(Level.Senior));
         }
 
         [Fact]
@@ -22,7 +25,10 @@ namespace ZALNOMEX.LightOne.Tests
             Person a = new Person(id), b = new Person(id), other = new Person(Guid.NewGuid());
 
             Assert.True(a.Equals((object)b) && a == b && a.CompareTo(b) == 0);
-            Assert.True(a != other && !a.Equals(other) && a.CompareTo(other) == -1 && a.CompareTo("text") == -2);
+            Assert.True(a != other && !a.Equals(other) && a.CompareTo("text") == -2);
+            Assert.True(a.CompareTo(other) != 0 && a.CompareTo(other) == -other.CompareTo(a));
+            Assert.Contains(b, new HashSet<Person> { a });
+            Assert.True(new Person() != new Person());
             var copy = (Person)a.Clone();
             Assert.Equal(Guid.Empty, copy.Id);
             Assert.NotEqual(a, copy);
