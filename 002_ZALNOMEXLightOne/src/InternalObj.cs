@@ -32,8 +32,8 @@ namespace ZALNOMEX.LightOne
         {
             lock (this.indexedTables)
             {
-                this.indexedTables.Add(item);
                 this.namedTables.Add(item.Name, item);
+                this.indexedTables.Add(item);
                 item.Index = this.indexedTables.IndexOf(item);
             }
         }
@@ -171,14 +171,14 @@ namespace ZALNOMEX.LightOne
                                         obj2 = Image.FromStream(stream);
                                     }
                                     else
-                                        obj2 = Convert.ChangeType(value.Value, item.FieldType);
+                                        obj2 = Convert.ChangeType(value.Value, Nullable.GetUnderlyingType(item.FieldType) ?? item.FieldType);
 
                                     item.SetValue(instance, obj2);
                                 }
                             }
                             catch (Exception exg)
                             {
-                                throw new ArgumentException("Erro occours on " + instance.GetType().Name + "." + item.Name + " when set a value, " + exg.Message, exg.InnerException);
+                                throw new ArgumentException("Erro occours on " + instance.GetType().Name + "." + item.Name + " when set a value, " + exg.Message, exg);
                             }
                         }
                     })));
@@ -266,14 +266,14 @@ namespace ZALNOMEX.LightOne
                                         obj2 = Image.FromStream(stream);
                                     }
                                     else
-                                        obj2 = Convert.ChangeType(value.Value, item.PropertyType);
+                                        obj2 = Convert.ChangeType(value.Value, Nullable.GetUnderlyingType(item.PropertyType) ?? item.PropertyType);
 
                                     item.SetValue(instance, obj2, null);
                                 }
                             }
                             catch (Exception exg2)
                             {
-                                throw new ArgumentException("Erro occours on " + instance.GetType().Name + "." + item.Name + " when set a value, " + exg2.Message, exg2.InnerException);
+                                throw new ArgumentException("Erro occours on " + instance.GetType().Name + "." + item.Name + " when set a value, " + exg2.Message, exg2);
                             }
                         }
                     })));
@@ -303,7 +303,11 @@ namespace ZALNOMEX.LightOne
                 if (tasks.Count > 0)
                     Task.WaitAll(tasks.ToArray());
             }
-            catch { }
+            catch (AggregateException ex)
+            {
+                // The first failure of a task reaches the caller as it was thrown.
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
+            }
         }
 
         public void SuppressKeyOnDependantTables()
@@ -356,7 +360,7 @@ namespace ZALNOMEX.LightOne
         {
             get
             {
-                return true;
+                return false;
             }
         }
 

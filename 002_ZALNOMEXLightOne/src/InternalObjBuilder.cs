@@ -141,11 +141,14 @@ namespace ZALNOMEX.LightOne
                         if (DBFieldAttribute.IsDefined(pi))
                         {
                             DBFieldAttribute att = (DBFieldAttribute)pi.GetCustomAttributes(typeof(DBFieldAttribute), false)[0];
-                            Field field = new Field(att.FieldName);
-                            field.NameOnObject = pi.Name;
-                            field.Operations = att.DataOperations;
-                            field.Value = pi.CanRead ? pi.GetValue((object)instance, null) : null;
-                            fields.Add(field);
+                            if ((att.DataOperations & operations) == operations) // Test the bit flags to definr what filed to add.
+                            {
+                                Field field = new Field(att.FieldName);
+                                field.NameOnObject = pi.Name;
+                                field.Operations = att.DataOperations;
+                                field.Value = pi.CanRead ? pi.GetValue((object)instance, null) : null;
+                                fields.Add(field);
+                            }
                         }
                     if (i > -1)
                     {

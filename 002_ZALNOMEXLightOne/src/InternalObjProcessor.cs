@@ -158,7 +158,7 @@ namespace ZALNOMEX.LightOne
                             default:
                                 query.Replace("{CLAUSULE}", " AND " + heanceTables.ToString() + "=" + quoteStart + structure[k].Name + quoteEnd + "." + quoteStart + structure[k][0].Name + quoteEnd + "{CLAUSULE}");
 
-                                heanceTables = new StringBuilder(quoteStart + structure[k].Name + quoteEnd + "." + quoteStart + "id" + quoteEnd);
+                                heanceTables = new StringBuilder(quoteStart + structure[k].Name + quoteEnd + "." + quoteStart + structure[k][0].Name + quoteEnd);
                                 break;
                         }
                     }
@@ -168,6 +168,7 @@ namespace ZALNOMEX.LightOne
                         query.Replace("{FIELD}", quoteStart + structure[k].Name + quoteEnd + "." + quoteStart + structure[k][j].Name + quoteEnd + (k == structure.Count - 1 && j == structure[k].Count - 1 ? "{FIELD}" : ", {FIELD}"));
                 }
 
+                query.Replace(", {FIELD}", ""); // the last table may have no field of its own
                 query.Replace("{FIELD}", ""); query.Replace("{TABLE}", ""); query.Replace("{CLAUSULE}", "");
                 query.Replace("{0}", structure[0][0].GetParameterName());
 

@@ -78,14 +78,14 @@ namespace ZALNOMEX.LightOne
         #region ICollection<Field>, ICloneable Members
         /// <summary>
         /// Field names must be unique within a table, because a duplicate name makes the dictionary
-        /// throw ArgumentException.
+        /// throw ArgumentException, before the list takes the field.
         /// </summary>
         public void Add(Field item)
         {
             lock (this.indexedFields)
             {
-                this.indexedFields.Add(item);
                 this.namedFields.Add(item.Name, item);
+                this.indexedFields.Add(item);
                 // IndexOf returns the first equal item, so a new unique field gets the last
                 // position; for example, the third field added gets Index 2.
                 item.Index = this.indexedFields.IndexOf(item);
@@ -130,7 +130,7 @@ namespace ZALNOMEX.LightOne
         }
         public bool IsReadOnly
         {
-            get { return true; }
+            get { return false; }
         }
         /// <summary>
         /// Fields after the removed one keep their old Index values, so Index can stop matching

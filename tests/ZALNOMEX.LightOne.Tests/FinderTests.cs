@@ -48,6 +48,11 @@ namespace ZALNOMEX.LightOne.Tests
                 trx.Commit();
             }
             Assert.Equal(new[] { "Mentor", "Typed" }, MyObject<Person>.EnumerableFindById(new[] { mentor.Id, id }).Select(p => p.Name));
+
+            var puppy = new Puppy { Name = "Rex" };
+            puppy.Save();
+            Db.Scalar("UPDATE animal SET last_persistence = last_persistence + INTERVAL 1 SECOND WHERE code = {0}", puppy.Id.ToString());
+            Assert.Equal("Rex", MyObject<Puppy>.FindById(puppy.Id).Name);
         }
 
         [Fact]
@@ -92,6 +97,12 @@ namespace ZALNOMEX.LightOne.Tests
 
             Assert.Equal(new[] { senior.Id }, MyObject<Person>.FindBySql(sql, name, Level.Senior).Select(p => p.Id));
             Assert.Equal(new[] { junior.Id }, MyObject<Person>.EnumerableFindBySql(sql, name, Level.Junior).Select(p => p.Id));
+            // Each enumeration gives its connection back.
+            Func<long> connections = () => Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM information_schema.PROCESSLIST WHERE USER = 'lightone'"));
+            long before = connections();
+            for (int i = 0; i < 5; i++)
+                MyObject<Person>.EnumerableFindBySql(sql, name, Level.Junior).ToList();
+            Assert.True(connections() < before + 3);
             using (DBEngine dbe = DBEngine.GetInstance())
             using (IDbTransaction trx = dbe.BeginTransaction())
             {

@@ -7,8 +7,8 @@ namespace ZALNOMEX.LightOne.Tests
 {
     public class LoadTests
     {
-        const string InsertPerson = "INSERT INTO person (id, class_name, last_persistence, name, salary, level, grade, mentor_id) " +
-            "VALUES ({0}, 'ZALNOMEX.LightOne.Tests.Person', NOW(6), {1}, 1500.50, 2, NULL, {2})";
+        const string InsertPerson = "INSERT INTO person (id, class_name, last_persistence, name, salary, level, grade, age, mentor_id) " +
+            "VALUES ({0}, 'ZALNOMEX.LightOne.Tests.Person', NOW(6), {1}, 1500.50, 2, NULL, 30, {2})";
 
         [Fact]
         public void LoadFillsANeverCachedInstanceFromItsRow()
@@ -30,6 +30,7 @@ namespace ZALNOMEX.LightOne.Tests
             Assert.Equal(1500.50M, person.Salary);
             Assert.Equal(Level.Senior, person.Level);
             Assert.Null(person.Grade);
+            Assert.Equal(30, person.Age);
             Assert.Equal(mentorId, person.Mentor.Id);
             Assert.Equal("Mentor", person.Mentor.Name);
             Assert.Equal(1, loading);
@@ -37,9 +38,16 @@ namespace ZALNOMEX.LightOne.Tests
         }
 
         [Fact]
-        public void LoadOfAnIdWithNoRowFails()
+        public void LoadOfAnIdWithNoRowOrAValueThatDoesNotConvertFails()
         {
             Assert.Throws<OperationCanceledException>(() => new Person(Guid.NewGuid()).Load());
+
+            var note = new Note { Text = "not a number" };
+            note.Save();
+            Db.Scalar("UPDATE note SET revision = 'x', last_persistence = last_persistence + INTERVAL 1 SECOND WHERE id = {0}", note.Id.ToString());
+            Exception error = Record.Exception(() => note.Load());
+            Db.Scalar("DELETE FROM note WHERE id = {0}", note.Id.ToString());
+            Assert.IsType<OperationCanceledException>(error);
         }
 
         [Fact]

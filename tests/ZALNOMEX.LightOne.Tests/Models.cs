@@ -44,6 +44,7 @@ namespace ZALNOMEX.LightOne.Tests
         [DBField("salary")] public decimal Salary { get; set; }
         [DBField("level")] public Level Level { get; set; }
         [DBField("grade")] public Level? Grade { get; set; }
+        [DBField("age")] public int? Age { get; set; }
         [DBField("mentor_id")] public Person Mentor { get; set; }
         [DBField("buddy_id")] public Lazy<Person> Buddy { get; set; }
 
@@ -67,12 +68,28 @@ namespace ZALNOMEX.LightOne.Tests
     {
         [DBField("text")] public string Text { get; set; }
         [DBField("author")] [SupressNotifyPropertyChange] public string Author { get; set; }
+        [DBField("revision", DataOperations = DataOperations.Select)] public int Revision { get; set; }
 
         public new void Save() { base.Save(); }
         public new void Save(IDbTransaction trx) { base.Save(trx); }
         public new void Load() { base.Load(); }
         public new void Load(IDbTransaction trx) { base.Load(trx); }
     }
+
+    // Four tables keyed by "code": the select joins each table to the one before it.
+    [Id("code")]
+    [DBTable("animal")]
+    public class Animal : MyObject<Animal>, ISave<Animal>
+    {
+        [DBField("name")] public string Name { get; set; }
+
+        public new void Save() { base.Save(); }
+        public new void Save(IDbTransaction trx) { base.Save(trx); }
+    }
+
+    [DBTable("mammal")] public class Mammal : Animal { }
+    [DBTable("dog")] public class Dog : Mammal { }
+    [DBTable("puppy")] public class Puppy : Dog { }
 
     [Cacheable(LifeTime = 2)]
     [DBTable("cached_item")]
