@@ -46,6 +46,19 @@ namespace ZALNOMEX.LightOne.Tests
             object[] row = EmployeeRow(employee.Id);
             Assert.Equal("Bia", row[1]);
             Assert.Equal("Other", row[7]);
+
+            // A failed update keeps the id, so that the next Save updates the same row.
+            loaded.Name = null;
+            Assert.Throws<OperationCanceledException>(() => loaded.Save());
+            Assert.Equal(employee.Id, loaded.Id);
+            loaded.Name = "Cy";
+            loaded.Save();
+            Assert.Equal("Cy", EmployeeRow(employee.Id)[1]);
+
+            // A member that is only selected is not written.
+            var note = new Note { Text = "revision", Revision = 5 };
+            note.Save();
+            Assert.Equal("1", Db.Scalar("SELECT revision FROM note WHERE id = {0}", note.Id.ToString()));
         }
 
         [Fact]
@@ -131,6 +144,16 @@ namespace ZALNOMEX.LightOne.Tests
 
             Assert.Equal(new[] { "Rollbacking", "Rollbacked", "Concluded", "Commiting", "Commited", "Concluded" }, events);
             Assert.Equal(0, Db.Count("person", rolledBack.Id));
+            // The end of a using block without Commit ends the transaction too.
+            var disposed = new Person { Name = "Disposed" };
+            using (DBEngine dbe = DBEngine.GetInstance())
+            {
+                using (IDbTransaction trx = dbe.BeginTransaction())
+                    disposed.Save(trx);
+                using (IDbTransaction trx = dbe.BeginTransaction())
+                    trx.Commit();
+            }
+            Assert.Equal(0, Db.Count("person", disposed.Id));
             Assert.Equal(1, Db.Count("person", committed.Id));
         }
     }

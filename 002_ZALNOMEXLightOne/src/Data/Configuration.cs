@@ -102,7 +102,7 @@ namespace ZALNOMEX.LightOne.Data
                         this.parameterPrefix = Settings.Default.MySqlPrefix;
                         this.quote = Settings.Default.MySqlQuote.Split(SPLITTER);
                         break;
-                    case "OdbcClientFactory":
+                    case "OdbcFactory":
                         this.parameterPrefix = Settings.Default.OdbcPrefix;
                         this.quote = Settings.Default.OdbcQuote.Split(SPLITTER);
                         break;

@@ -562,8 +562,8 @@ namespace ZALNOMEX.LightOne.Data
             MyDbTransaction trans = new MyDbTransaction(conn.BeginTransaction(il));
             GC.KeepAlive(trans);
             trx = new WeakReference<MyDbTransaction>(trans);
-            this.trx.Target.Concluded += new EventHandler(Target_Concluded);
-            return this.trx.Target;
+            trans.Concluded += new EventHandler(Target_Concluded);
+            return trans;
         }
 
         private void Target_Concluded(object sender, EventArgs e)
@@ -577,8 +577,8 @@ namespace ZALNOMEX.LightOne.Data
             MyDbTransaction trans = new MyDbTransaction(conn.BeginTransaction());
             GC.KeepAlive(trans);
             trx = new WeakReference<MyDbTransaction>(trans);
-            this.trx.Target.Concluded += new EventHandler(Target_Concluded);
-            return this.trx.Target as IDbTransaction;
+            trans.Concluded += new EventHandler(Target_Concluded);
+            return trans as IDbTransaction;
         }
 
         [Obsolete("This method cannot be invoked, the database selection stay in the config file.", true)]

@@ -81,9 +81,9 @@ namespace ZALNOMEX.LightOne.Data
 
         private static DbConnection NewConnection(ConnectionStringSettings setting)
         {
+            DbConnection conn = null;
             try
             {
-                DbConnection conn;
                 conn = factory.CreateConnection();
                 conn.ConnectionString = setting.ConnectionString;
                 conn.Open();
@@ -91,6 +91,8 @@ namespace ZALNOMEX.LightOne.Data
             }
             catch (Exception ex)
             {
+                if (conn != null)
+                    conn.Dispose();
                 throw new ConfigurationErrorsException("LightOne unable to open the connection with the passed connection string.", ex);
             }
         }
@@ -133,16 +135,20 @@ namespace ZALNOMEX.LightOne.Data
 
         static void trx_Concluded(object sender, EventArgs e)
         {
-            if (dbe == null)
-                dbe = new WeakReference<DBEngine>(trxDbe.Target);
+            lock (locker)
+            {
+                if (dbe == null)
+                    dbe = new WeakReference<DBEngine>(trxDbe.Target);
 
-            trxDbe = null;
+                trxDbe = null;
+            }
         }
 
         internal static void DefineTransactional(DBEngine dbe)
         {
             GC.KeepAlive(dbe);
-            if (dbe == DBEngineFactory.dbe.Target)
+            lock (locker)
+            if (DBEngineFactory.dbe != null && dbe == DBEngineFactory.dbe.Target)
             {
                 DBEngineFactory.dbe = null;
                 trxDbe = new WeakReference<DBEngine>(dbe);

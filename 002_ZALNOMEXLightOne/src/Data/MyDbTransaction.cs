@@ -106,9 +106,9 @@ namespace ZALNOMEX.LightOne.Data
         }
 
         /// <summary>
-        /// Libera a transação
+        /// Libera a transação; Dispose() e um bloco using chegam aqui.
         /// </summary>
-        public void Dispose()
+        protected override void Dispose(bool disposing)
         {
             if (this.slot != null)
                 slot.Dispose();

@@ -91,7 +91,7 @@ namespace Data
                         DBSpecificInfo.parameterPrefix = Properties.Settings.Default.MySqlPrefix;
                         DBSpecificInfo.quote = Properties.Settings.Default.MySqlQuote.Split(DBSpecificInfo.SPLITTER);
                         break;
-                    case "OdbcClientFactory":
+                    case "OdbcFactory":
                         DBSpecificInfo.parameterPrefix = Properties.Settings.Default.OdbcPrefix;
                         DBSpecificInfo.quote = Properties.Settings.Default.OdbcQuote.Split(DBSpecificInfo.SPLITTER);
                         break;
@@ -111,15 +111,18 @@ namespace Data
         {
             get
             {
+                DbConnection cnn = null;
                 try
                 {
-                    DbConnection cnn = factory.CreateConnection();
+                    cnn = factory.CreateConnection();
                     cnn.ConnectionString = setting.ConnectionString;
                     cnn.Open();
                     return cnn;
                 }
                 catch (Exception ex)
                 {
+                    if (cnn != null)
+                        cnn.Dispose();
                     throw new ConfigurationErrorsException("LightOne unable to open the connection with the passed connection string.", ex);
                 }
             }
@@ -150,11 +153,11 @@ namespace Data
         static WeakReference<DBEngine> trxDbe;
         internal static DBEngine GetInstance()
         {
-            DBEngine dbe;
-            if (ConnectionProvider.dbe != null && trxDbe == null && ConnectionProvider.dbe.IsAlive
-                && ConnectionProvider.dbe.Target.Connection.State != ConnectionState.Broken)
+            DBEngine dbe, cached = ConnectionProvider.dbe != null ? ConnectionProvider.dbe.Target : null; // read once, as it can be collected
+            if (cached != null && trxDbe == null
+                && cached.Connection.State != ConnectionState.Broken)
             {
-                dbe = new DBEngine(ConnectionProvider.dbe.Target.InnerConnection);
+                dbe = new DBEngine(cached.InnerConnection);
             }
             else
                 dbe = new DBEngine(Connection);
@@ -184,7 +187,7 @@ namespace Data
         internal static void DefineTransactional(DBEngine dbe)
         {
             GC.KeepAlive(dbe);
-            if (dbe == ConnectionProvider.dbe.Target)
+            if (ConnectionProvider.dbe != null && dbe == ConnectionProvider.dbe.Target)
             {
                 ConnectionProvider.dbe = null;
                 trxDbe = new WeakReference<DBEngine>(dbe);
