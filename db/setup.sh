@@ -35,8 +35,8 @@ GRANT ALL ON musicstore.* TO 'lightone'@'localhost';
 GRANT ALL ON lightone_test.* TO 'lightone'@'localhost';
 GRANT ALL ON lightone_test2.* TO 'lightone'@'localhost';
 SQL
-mariadb musicstore < 001_ConsoleTool/db/musicstore.sql
-mariadb lightone_test < 001_ConsoleTool/db/musicstore.sql
+mariadb musicstore < ConsoleTool/db/musicstore.sql
+mariadb lightone_test < ConsoleTool/db/musicstore.sql
 for schema in tests/*/schema.sql; do
     [ -f "$schema" ] || continue
     mariadb lightone_test < "$schema"
