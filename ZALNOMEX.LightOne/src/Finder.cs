@@ -79,15 +79,15 @@ namespace ZALNOMEX.LightOne
                         else
                             return null;
                     }
-                    TypesPool toolkit = new TypesPool();
+                    TypesPool appTypes = new TypesPool();
                     LightTypesComparer comparer = new LightTypesComparer();
                     MyObject obj;
                     /*
                      * Checks if the Type is complaint
                      */
-                    if (objModel[0][1].Value.ToString() == type.FullName || comparer.Compare(type, toolkit[objModel[0][1].Value.ToString()]) == 0)
+                    if (objModel[0][1].Value.ToString() == type.FullName || comparer.Compare(type, appTypes[objModel[0][1].Value.ToString()]) == 0)
                     {
-                        type = toolkit[objModel[0][1].Value.ToString()];//Recovers the real type.
+                        type = appTypes[objModel[0][1].Value.ToString()];//Recovers the real type.
 
                         ConstructorInfo[] constructors = type.GetConstructors(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
                         ConstructorInfo constructor = constructors.Where(c => c.GetParameters().Count() == 0).FirstOrDefault();
@@ -103,8 +103,8 @@ namespace ZALNOMEX.LightOne
                     }
                     else
                     {
-                        Finder viPrinRratus = new Finder();
-                        return viPrinRratus.FindById(toolkit[objModel[0][1].Value.ToString()], id, trx);
+                        Finder finder = new Finder();
+                        return finder.FindById(appTypes[objModel[0][1].Value.ToString()], id, trx);
                     }
                     return obj;
                 }

@@ -49,10 +49,10 @@ namespace ZALNOMEX.LightOne
 
         public object Clone()
         {
-            InternalObj obj2 = (InternalObj)this.MemberwiseClone();
-            obj2.indexedTables = this.indexedTables.ConvertAll(t => (Table)t.Clone());
-            obj2.namedTables = obj2.indexedTables.ToDictionary(t => t.Name);
-            return obj2;
+            InternalObj clone = (InternalObj)this.MemberwiseClone();
+            clone.indexedTables = this.indexedTables.ConvertAll(t => (Table)t.Clone());
+            clone.namedTables = clone.indexedTables.ToDictionary(t => t.Name);
+            return clone;
         }
 
         public bool Contains(Table item)
@@ -78,7 +78,7 @@ namespace ZALNOMEX.LightOne
         public void SetValuesToInstance(MyObject instance, IDbTransaction trx)
         {
             ConcurrentBag<Task> tasks = new ConcurrentBag<Task>();
-            DirectFieldMapper maped = new DirectFieldMapper(this);
+            DirectFieldMapper mapped = new DirectFieldMapper(this);
             List<Type> hierarchy = new List<Type>();
             hierarchy.AddRange(MetadataReader.GetHierarchy(instance.GetType(), typeof(MyObject)));
             foreach (var type in hierarchy)
@@ -118,7 +118,7 @@ namespace ZALNOMEX.LightOne
 
                             try
                             {
-                                if (maped[attr.FieldName].Value is DBNull)
+                                if (mapped[attr.FieldName].Value is DBNull)
                                 {
                                     item.SetValue(instance, null);
                                     continue;
@@ -129,7 +129,7 @@ namespace ZALNOMEX.LightOne
                                     try
                                     {
                                         ConstructorInfo cInfo = item.FieldType.GetConstructor(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public, null, new Type[] { typeof(Guid) }, null);
-                                        object lazyInstance = cInfo.Invoke(new object[] { new Guid(maped[attr.FieldName].Value.ToString()) });
+                                        object lazyInstance = cInfo.Invoke(new object[] { new Guid(mapped[attr.FieldName].Value.ToString()) });
 
                                         item.SetValue(instance, lazyInstance);
                                     }
@@ -153,32 +153,32 @@ namespace ZALNOMEX.LightOne
                                 if (isNullable)
                                 {
                                     var arg = item.FieldType.GetGenericArguments()[0];
-                                    var obj1 = Enum.ToObject(arg, maped[attr.FieldName].Value);
+                                    var enumValue = Enum.ToObject(arg, mapped[attr.FieldName].Value);
 
-                                    item.SetValue(instance, Activator.CreateInstance(item.FieldType, new object[] { obj1 }));
+                                    item.SetValue(instance, Activator.CreateInstance(item.FieldType, new object[] { enumValue }));
                                 }
                                 else
                                 {
-                                    var value = maped[attr.FieldName];
-                                    object obj2;
+                                    var value = mapped[attr.FieldName];
+                                    object converted;
                                     if (item.FieldType.IsEnum)
                                     {
-                                        obj2 = Enum.ToObject(item.FieldType, value.Value);
+                                        converted = Enum.ToObject(item.FieldType, value.Value);
                                     }
                                     else if (item.FieldType == typeof(Image) || item.FieldType.IsSubclassOf(typeof(Image)))
                                     {
                                         var stream = new MemoryStream((byte[])value.Value);
-                                        obj2 = Image.FromStream(stream);
+                                        converted = Image.FromStream(stream);
                                     }
                                     else
-                                        obj2 = Convert.ChangeType(value.Value, Nullable.GetUnderlyingType(item.FieldType) ?? item.FieldType);
+                                        converted = Convert.ChangeType(value.Value, Nullable.GetUnderlyingType(item.FieldType) ?? item.FieldType);
 
-                                    item.SetValue(instance, obj2);
+                                    item.SetValue(instance, converted);
                                 }
                             }
-                            catch (Exception exg)
+                            catch (Exception ex)
                             {
-                                throw new ArgumentException("Erro occours on " + instance.GetType().Name + "." + item.Name + " when set a value, " + exg.Message, exg);
+                                throw new ArgumentException("Erro occours on " + instance.GetType().Name + "." + item.Name + " when set a value, " + ex.Message, ex);
                             }
                         }
                     })));
@@ -190,13 +190,13 @@ namespace ZALNOMEX.LightOne
                         {
                             DBFieldAttribute attr = (DBFieldAttribute)item.GetCustomAttributes(typeof(DBFieldAttribute), false)[0];
 
-                            if (string.IsNullOrEmpty(maped[attr.FieldName].Value.ToString()))
+                            if (string.IsNullOrEmpty(mapped[attr.FieldName].Value.ToString()))
                             {
                                 item.SetValue(instance, null);
                                 continue;
                             }
 
-                            var flusher = new FieldInstanceSetter(trx, instance, item, new Guid(maped[attr.FieldName].Value.ToString()));
+                            var flusher = new FieldInstanceSetter(trx, instance, item, new Guid(mapped[attr.FieldName].Value.ToString()));
                             flusher.Flush();
                         }
                     })));
@@ -213,7 +213,7 @@ namespace ZALNOMEX.LightOne
                             var attr = (DBFieldAttribute)item.GetCustomAttributes(typeof(DBFieldAttribute), false)[0];
                             try
                             {
-                                if (maped[attr.FieldName].Value is DBNull)
+                                if (mapped[attr.FieldName].Value is DBNull)
                                 {
                                     item.SetValue(instance, null, null);
                                     continue;
@@ -224,7 +224,7 @@ namespace ZALNOMEX.LightOne
                                     try
                                     {
                                         ConstructorInfo cInfo = item.PropertyType.GetConstructor(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public, null, new Type[] { typeof(Guid) }, null);
-                                        object lazyInstance = cInfo.Invoke(new object[] { new Guid(maped[attr.FieldName].Value.ToString()) });
+                                        object lazyInstance = cInfo.Invoke(new object[] { new Guid(mapped[attr.FieldName].Value.ToString()) });
 
                                         item.SetValue(instance, lazyInstance, null);
                                     }
@@ -248,32 +248,32 @@ namespace ZALNOMEX.LightOne
                                 if (isNullable)
                                 {
                                     var arg = item.PropertyType.GetGenericArguments()[0];
-                                    var obj1 = Enum.ToObject(arg, maped[attr.FieldName].Value);
+                                    var enumValue = Enum.ToObject(arg, mapped[attr.FieldName].Value);
 
-                                    item.SetValue(instance, Activator.CreateInstance(item.PropertyType, new object[] { obj1 }), null);
+                                    item.SetValue(instance, Activator.CreateInstance(item.PropertyType, new object[] { enumValue }), null);
                                 }
                                 else
                                 {
-                                    var value = maped[attr.FieldName];
-                                    object obj2;
+                                    var value = mapped[attr.FieldName];
+                                    object converted;
                                     if (item.PropertyType.IsEnum)
                                     {
-                                        obj2 = Enum.ToObject(item.PropertyType, value.Value);
+                                        converted = Enum.ToObject(item.PropertyType, value.Value);
                                     }
                                     else if (item.PropertyType == typeof(Image) || item.PropertyType.IsSubclassOf(typeof(Image)))
                                     {
                                         var stream = new MemoryStream((byte[])value.Value);
-                                        obj2 = Image.FromStream(stream);
+                                        converted = Image.FromStream(stream);
                                     }
                                     else
-                                        obj2 = Convert.ChangeType(value.Value, Nullable.GetUnderlyingType(item.PropertyType) ?? item.PropertyType);
+                                        converted = Convert.ChangeType(value.Value, Nullable.GetUnderlyingType(item.PropertyType) ?? item.PropertyType);
 
-                                    item.SetValue(instance, obj2, null);
+                                    item.SetValue(instance, converted, null);
                                 }
                             }
-                            catch (Exception exg2)
+                            catch (Exception ex)
                             {
-                                throw new ArgumentException("Erro occours on " + instance.GetType().Name + "." + item.Name + " when set a value, " + exg2.Message, exg2);
+                                throw new ArgumentException("Erro occours on " + instance.GetType().Name + "." + item.Name + " when set a value, " + ex.Message, ex);
                             }
                         }
                     })));
@@ -285,13 +285,13 @@ namespace ZALNOMEX.LightOne
                         {
                             DBFieldAttribute attr = (DBFieldAttribute)item.GetCustomAttributes(typeof(DBFieldAttribute), false)[0];
 
-                            if (string.IsNullOrEmpty(maped[attr.FieldName].Value.ToString()))
+                            if (string.IsNullOrEmpty(mapped[attr.FieldName].Value.ToString()))
                             {
                                 item.SetValue(instance, null, null);
                                 continue;
                             }
 
-                            var flusher = new PropertyInstanceSetter(trx, instance, item, new Guid(maped[attr.FieldName].Value.ToString()));
+                            var flusher = new PropertyInstanceSetter(trx, instance, item, new Guid(mapped[attr.FieldName].Value.ToString()));
                             flusher.Flush();
                         }
                     })));
@@ -325,13 +325,13 @@ namespace ZALNOMEX.LightOne
 
         public bool Remove(Table item)
         {
-            bool flag;
+            bool removed;
             lock (this.indexedTables)
             {
                 this.namedTables.Remove(item.Name);
-                flag = this.indexedTables.Remove(item);
+                removed = this.indexedTables.Remove(item);
             }
-            return flag;
+            return removed;
         }
 
         IEnumerator IEnumerable.GetEnumerator()
@@ -415,13 +415,13 @@ namespace ZALNOMEX.LightOne
                 try
                 {
                     Finder finder = new Finder();
-                    MyObject obj2;
+                    MyObject found;
                     if (field.FieldType.IsInterface)
-                        obj2 = finder.FindById(typeof(MyObject), id, trx);
+                        found = finder.FindById(typeof(MyObject), id, trx);
                     else
-                        obj2 = finder.FindById(field.FieldType, id, trx);
+                        found = finder.FindById(field.FieldType, id, trx);
 
-                    field.SetValue(instance, obj2);
+                    field.SetValue(instance, found);
                 }
                 catch
                 {
@@ -455,13 +455,13 @@ namespace ZALNOMEX.LightOne
                 try
                 {
                     Finder finder = new Finder();
-                    MyObject obj2;
+                    MyObject found;
                     if (property.PropertyType.IsInterface)
-                        obj2 = finder.FindById(typeof(MyObject), id, trx);
+                        found = finder.FindById(typeof(MyObject), id, trx);
                     else
-                        obj2 = finder.FindById(property.PropertyType, id, trx);
+                        found = finder.FindById(property.PropertyType, id, trx);
                     
-                    property.SetValue(instance, obj2, null);
+                    property.SetValue(instance, found, null);
                 }
                 catch
                 {

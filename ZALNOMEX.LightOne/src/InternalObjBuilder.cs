@@ -34,8 +34,8 @@ namespace ZALNOMEX.LightOne
         {
             var idAtt = IdAttribute.GetDefinedAttribute(type);
             var id = CreateFieldToWrite(idAtt, type, instance, "id");
-            var classNatt = ClassNameAttribute.GetDefinedAttribute(type);
-            var className = CreateFieldToWrite(classNatt, type, instance, "className");
+            var classNameAtt = ClassNameAttribute.GetDefinedAttribute(type);
+            var className = CreateFieldToWrite(classNameAtt, type, instance, "className");
 
             if (makeLastPersistence)
             {
@@ -51,8 +51,8 @@ namespace ZALNOMEX.LightOne
         {
             var idAtt = IdAttribute.GetDefinedAttribute(type);
             var id = CreateFieldToRead(idAtt, type, "id");
-            var classNatt = ClassNameAttribute.GetDefinedAttribute(type);
-            var className = CreateFieldToRead(classNatt, type, "className");
+            var classNameAtt = ClassNameAttribute.GetDefinedAttribute(type);
+            var className = CreateFieldToRead(classNameAtt, type, "className");
 
             if (makeLastPersistence)
             {

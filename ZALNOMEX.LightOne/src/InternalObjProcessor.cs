@@ -135,7 +135,7 @@ namespace ZALNOMEX.LightOne
                 String quoteStart = config.QuoteStart;
                 String quoteEnd = config.QuoteEnd;
 
-                StringBuilder heanceTables = new StringBuilder();
+                StringBuilder previousTableKey = new StringBuilder();
 
                 StringBuilder query = new StringBuilder("SELECT {FIELD} FROM {TABLE} WHERE {PRIMARY_CLAUSULE}{CLAUSULE}");
                 for (Int32 k = 0; k < structure.Count; k++)
@@ -152,13 +152,13 @@ namespace ZALNOMEX.LightOne
                                 query.Replace("{CLAUSULE}", " AND " + quoteStart + structure[k].Name + quoteEnd + "." + quoteStart + structure[k][0].Name + quoteEnd + "={CLAUSULE}");
                                 break;
                             case 1:
-                                heanceTables.AppendFormat("{0}" + structure[k].Name + "{1}.{0}{2}{1}", quoteStart, quoteEnd, structure[k][0].Name);
-                                query.Replace("{CLAUSULE}", heanceTables.ToString() + "{CLAUSULE}");
+                                previousTableKey.AppendFormat("{0}" + structure[k].Name + "{1}.{0}{2}{1}", quoteStart, quoteEnd, structure[k][0].Name);
+                                query.Replace("{CLAUSULE}", previousTableKey.ToString() + "{CLAUSULE}");
                                 break;
                             default:
-                                query.Replace("{CLAUSULE}", " AND " + heanceTables.ToString() + "=" + quoteStart + structure[k].Name + quoteEnd + "." + quoteStart + structure[k][0].Name + quoteEnd + "{CLAUSULE}");
+                                query.Replace("{CLAUSULE}", " AND " + previousTableKey.ToString() + "=" + quoteStart + structure[k].Name + quoteEnd + "." + quoteStart + structure[k][0].Name + quoteEnd + "{CLAUSULE}");
 
-                                heanceTables = new StringBuilder(quoteStart + structure[k].Name + quoteEnd + "." + quoteStart + structure[k][0].Name + quoteEnd);
+                                previousTableKey = new StringBuilder(quoteStart + structure[k].Name + quoteEnd + "." + quoteStart + structure[k][0].Name + quoteEnd);
                                 break;
                         }
                     }

@@ -132,16 +132,16 @@ namespace Data
         {
             try
             {
-                AutoResetEvent aeve = new AutoResetEvent(false);
+                AutoResetEvent typesLoaded = new AutoResetEvent(false);
                 string connect = ConfigurationManager.AppSettings["StdConnection"];
                 setting = ConfigurationManager.ConnectionStrings[connect];
                 factory = DbProviderFactories.GetFactory(setting.ProviderName);
                 
                 DBSpecificInfo.Initialize(factory);
 
-                ThreadPool.QueueUserWorkItem(Cache.TypesPool.Load,aeve);
+                ThreadPool.QueueUserWorkItem(Cache.TypesPool.Load,typesLoaded);
 
-                aeve.WaitOne();
+                typesLoaded.WaitOne();
             }
             catch (Exception ex)
             {

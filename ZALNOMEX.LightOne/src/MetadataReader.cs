@@ -235,11 +235,11 @@ namespace ZALNOMEX.LightOne
             foreach (Type t in MetadataReader.GetHierarchy(type, typeof(MyObject)))
                 if (DBTableAttribute.IsDefined(t))
                 {
-                    var table = (DBTableAttribute)t.GetCustomAttributes(typeof(DBTableAttribute), false)[0];
-                    var table1 = new Table(table.TableName);
-                    retVal.Add(table1, new Dictionary<KeyField, string>());
+                    var att = (DBTableAttribute)t.GetCustomAttributes(typeof(DBTableAttribute), false)[0];
+                    var table = new Table(att.TableName);
+                    retVal.Add(table, new Dictionary<KeyField, string>());
                     foreach (FieldNameAttribute fna in FieldNameAttribute.GetDefinedAttributes(t))
-                        retVal[table1].Add(fna.Key, fna.FieldName);
+                        retVal[table].Add(fna.Key, fna.FieldName);
                 }
             return retVal;
         }

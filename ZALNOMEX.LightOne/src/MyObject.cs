@@ -61,7 +61,7 @@ namespace ZALNOMEX.LightOne
 
         private static object VerifyQueryLocker = new object();
         private static object VerifyIsIMyObjectLocker = new object();
-        private static object ImplicitlyIsLocer = new object();
+        private static object ImplicitlyIsLocker = new object();
         private static object IsMyObjectLocker = new object();
 
         #endregion
@@ -163,7 +163,7 @@ namespace ZALNOMEX.LightOne
 
         public virtual bool ImplicitlyIs(System.Type type)
         {
-            lock (MyObject.ImplicitlyIsLocer)
+            lock (MyObject.ImplicitlyIsLocker)
             {
                 return this.GetType().IsSubclassOf(type) || this.GetType() == type;
             }
@@ -469,16 +469,16 @@ namespace ZALNOMEX.LightOne
             String unionFormatStart = "SELECT {0}{2}{1}, {0}{3}{1} FROM ";
             StringBuilder unionQuery = new StringBuilder();
 
-            int id = 0;
+            int index = 0;
             foreach (Table table in tables.Keys)
             {
                 unionQuery.AppendFormat(
-                    unionFormatStart + "{0}" + table.Name + "{1}" + (id == tables.Count - 1 ? "" : " UNION "),
+                    unionFormatStart + "{0}" + table.Name + "{1}" + (index == tables.Count - 1 ? "" : " UNION "),
                     c.QuoteStart,
                     c.QuoteEnd,
                     tables[table][KeyField.ID],
                     tables[table][KeyField.ClassName]);
-                id++;
+                index++;
             }
             return unionQuery;
         }

@@ -102,8 +102,7 @@ namespace ZALNOMEX.LightOne.Cache
                         // There no exist the a clone in any cache choiced return a clone from trx.Slot.
                         return trx.Slot[key];
                     }
-                    // ConstainsKey is the Slot's own member name and is used as spelled.
-                    if (trx.Slot.ConstainsKey(key))
+                    if (trx.Slot.ContainsKey(key))
                     {
                         trx.Slot[key] = clone;
                     }
@@ -280,29 +279,29 @@ namespace ZALNOMEX.LightOne.Cache
         {
             if (seconds > 0)
             {
-                Thread task = new Thread(new ParameterizedThreadStart(StrongCacheSheduledRemove));
+                Thread task = new Thread(new ParameterizedThreadStart(StrongCacheScheduledRemove));
                 task.Name = key.ToString();
                 task.IsBackground = true;
                 task.Priority = ThreadPriority.Lowest;
-                RemoveSheduleArgs threadArgs;
+                RemoveScheduleArgs threadArgs;
                 threadArgs.key = key;
                 threadArgs.milliseconds = (seconds * 1000);
                 expiries[key] = task;
                 task.Start(threadArgs);
             }
         }
-        private void StrongCacheSheduledRemove(object removeSheduleArgs)
+        private void StrongCacheScheduledRemove(object removeScheduleArgs)
         {
             try
             {
-                Thread.Sleep(((RemoveSheduleArgs)removeSheduleArgs).milliseconds);
+                Thread.Sleep(((RemoveScheduleArgs)removeScheduleArgs).milliseconds);
                 // An entry updated for the same Id during the wait is removed as well, but one
                 // removed and added again has a later thread of its own.
                 lock (locker)
-                    if (expiries[((RemoveSheduleArgs)removeSheduleArgs).key] == Thread.CurrentThread)
+                    if (expiries[((RemoveScheduleArgs)removeScheduleArgs).key] == Thread.CurrentThread)
                     {
-                        MyObjectsCache.strongCache.Remove(((RemoveSheduleArgs)removeSheduleArgs).key);
-                        expiries.Remove(((RemoveSheduleArgs)removeSheduleArgs).key);
+                        MyObjectsCache.strongCache.Remove(((RemoveScheduleArgs)removeScheduleArgs).key);
+                        expiries.Remove(((RemoveScheduleArgs)removeScheduleArgs).key);
                     }
             }
             catch { }
@@ -365,7 +364,7 @@ namespace ZALNOMEX.LightOne.Cache
             // Returns true if any of the three stores holds the key, without checking whether the
             // copy is outdated.
             lock (locker)
-                return strongCache.ContainsKey(key) || trx.Slot.ConstainsKey(key) || weakCache.ContainsKey(key);
+                return strongCache.ContainsKey(key) || trx.Slot.ContainsKey(key) || weakCache.ContainsKey(key);
         }
         public bool RemoveKey(Guid key)
         {
@@ -445,7 +444,7 @@ namespace ZALNOMEX.LightOne.Cache
         /// This struct carries the key and delay through ParameterizedThreadStart, which accepts a
         /// single object argument.
         /// </summary>
-        private struct RemoveSheduleArgs
+        private struct RemoveScheduleArgs
         {
             public int milliseconds;
             public Guid key;

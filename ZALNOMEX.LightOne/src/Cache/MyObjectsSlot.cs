@@ -79,10 +79,10 @@ namespace ZALNOMEX.LightOne.Cache
 
         public Boolean Contains(MyObject item)
         {
-            return ConstainsKey(item.Id);
+            return ContainsKey(item.Id);
         }
 
-        public Boolean ConstainsKey(System.Guid key)
+        public Boolean ContainsKey(System.Guid key)
         {
             if (slot.ContainsKey(key) && slot[key].IsAlive)
                 return true;

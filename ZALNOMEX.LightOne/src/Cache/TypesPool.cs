@@ -47,11 +47,11 @@ namespace ZALNOMEX.LightOne.Cache
             }
             catch { }
 
-            foreach (string latest in list)
+            foreach (string folder in list)
             {
-                if (!string.IsNullOrEmpty(latest))
+                if (!string.IsNullOrEmpty(folder))
                 {
-                    foreach (string file in Directory.GetFiles(latest, "*.exe"))
+                    foreach (string file in Directory.GetFiles(folder, "*.exe"))
                     {
                         try
                         {
@@ -60,7 +60,7 @@ namespace ZALNOMEX.LightOne.Cache
                         }
                         catch { }
                     }
-                    foreach (string file in Directory.GetFiles(latest, "*.dll"))
+                    foreach (string file in Directory.GetFiles(folder, "*.dll"))
                     {
                         try
                         {
