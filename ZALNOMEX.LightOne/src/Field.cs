@@ -120,8 +120,7 @@ namespace ZALNOMEX.LightOne
         /// <returns>Returns a new cloned instance containing the same field properties.</returns>
         public object Clone()
         {
-            object clone = this.MemberwiseClone();
-            return clone;
+            return this.MemberwiseClone();
         }
     }
 }

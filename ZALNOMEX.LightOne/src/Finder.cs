@@ -61,7 +61,7 @@ namespace ZALNOMEX.LightOne
                  */
                 DBEngine cmd = DBEngine.GetInstance(trx);
                 IDataParameter prmId = cmd.CreateParameter();
-                prmId.ParameterName = objModel[0][0].GetParameterName();
+                prmId.ParameterName = objModel[0][Global.ID].GetParameterName();
                 prmId.Value = id.ToString();
                 cmd.Parameters.Add(prmId);
                 cmd.CommandText = query.ToString();
@@ -85,9 +85,9 @@ namespace ZALNOMEX.LightOne
                     /*
                      * Checks if the Type is complaint
                      */
-                    if (objModel[0][1].Value.ToString() == type.FullName || comparer.Compare(type, appTypes[objModel[0][1].Value.ToString()]) == 0)
+                    if (objModel[0][Global.CLASS_NAME].Value.ToString() == type.FullName || comparer.Compare(type, appTypes[objModel[0][Global.CLASS_NAME].Value.ToString()]) == 0)
                     {
-                        type = appTypes[objModel[0][1].Value.ToString()];//Recovers the real type.
+                        type = appTypes[objModel[0][Global.CLASS_NAME].Value.ToString()];//Recovers the real type.
 
                         ConstructorInfo[] constructors = type.GetConstructors(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
                         ConstructorInfo constructor = constructors.Where(c => c.GetParameters().Count() == 0).FirstOrDefault();
@@ -104,7 +104,7 @@ namespace ZALNOMEX.LightOne
                     else
                     {
                         Finder finder = new Finder();
-                        return finder.FindById(appTypes[objModel[0][1].Value.ToString()], id, trx);
+                        return finder.FindById(appTypes[objModel[0][Global.CLASS_NAME].Value.ToString()], id, trx);
                     }
                     return obj;
                 }

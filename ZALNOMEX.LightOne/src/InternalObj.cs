@@ -83,11 +83,6 @@ namespace ZALNOMEX.LightOne
             hierarchy.AddRange(MetadataReader.GetHierarchy(instance.GetType(), typeof(MyObject)));
             foreach (var type in hierarchy)
             {
-                Action funcObject = null,
-                    funcInstance = null,
-                    propertyObject = null,
-                    propertyInstance = null;
-
                 IEnumerable<FieldInfo> fieldInfos = null;
                 IEnumerable<PropertyInfo> propInfos = null;
 
@@ -106,7 +101,7 @@ namespace ZALNOMEX.LightOne
 
                 if (fieldInfos.Count() > 0)
                 {
-                    tasks.Add(Task.Factory.StartNew(funcObject ?? (funcObject = () =>
+                    tasks.Add(Task.Factory.StartNew(() =>
                     {
                         foreach (var item in (from s in fieldInfos
                             where !MyObject.IsMyObject(s.FieldType) && (s.Name == "lastPersistence" || (((DBFieldAttribute)s.GetCustomAttributes(typeof(DBFieldAttribute), false)[0]).DataOperations & DataOperations.Select) == DataOperations.Select)
@@ -181,8 +176,8 @@ namespace ZALNOMEX.LightOne
                                 throw new ArgumentException("Erro occours on " + instance.GetType().Name + "." + item.Name + " when set a value, " + ex.Message, ex);
                             }
                         }
-                    })));
-                    tasks.Add(Task.Factory.StartNew(funcInstance ?? (funcInstance = () =>
+                    }));
+                    tasks.Add(Task.Factory.StartNew(() =>
                     {
                         foreach (var item in from s in fieldInfos
                             where MyObject.IsMyObject(s.FieldType) && (((DBFieldAttribute)s.GetCustomAttributes(typeof(DBFieldAttribute), false)[0]).DataOperations & DataOperations.Select) == DataOperations.Select
@@ -199,12 +194,12 @@ namespace ZALNOMEX.LightOne
                             var flusher = new FieldInstanceSetter(trx, instance, item, new Guid(mapped[attr.FieldName].Value.ToString()));
                             flusher.Flush();
                         }
-                    })));
+                    }));
                 }
 
                 if (propInfos.Count() > 0)
                 {
-                    tasks.Add(Task.Factory.StartNew(propertyObject ?? (propertyObject = () =>
+                    tasks.Add(Task.Factory.StartNew(() =>
                     {
                         foreach (var item in (from s in propInfos
                             where !MyObject.IsMyObject(s.PropertyType) && (((DBFieldAttribute)s.GetCustomAttributes(typeof(DBFieldAttribute), false)[0]).DataOperations & DataOperations.Select) == DataOperations.Select
@@ -276,8 +271,8 @@ namespace ZALNOMEX.LightOne
                                 throw new ArgumentException("Erro occours on " + instance.GetType().Name + "." + item.Name + " when set a value, " + ex.Message, ex);
                             }
                         }
-                    })));
-                    tasks.Add(Task.Factory.StartNew(propertyInstance ?? (propertyInstance = () =>
+                    }));
+                    tasks.Add(Task.Factory.StartNew(() =>
                     {
                         foreach (var item in (from s in propInfos
                             where MyObject.IsMyObject(s.PropertyType) && (((DBFieldAttribute)s.GetCustomAttributes(typeof(DBFieldAttribute), false)[0]).DataOperations & DataOperations.Select) == DataOperations.Select
@@ -294,7 +289,7 @@ namespace ZALNOMEX.LightOne
                             var flusher = new PropertyInstanceSetter(trx, instance, item, new Guid(mapped[attr.FieldName].Value.ToString()));
                             flusher.Flush();
                         }
-                    })));
+                    }));
                 }
             }
 

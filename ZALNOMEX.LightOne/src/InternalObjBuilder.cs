@@ -127,7 +127,7 @@ namespace ZALNOMEX.LightOne
                                 Field field = new Field(att.FieldName);
                                 field.NameOnObject = fi.Name;
                                 field.Operations = att.DataOperations;
-                                field.Value = fi.GetValue((object)instance);
+                                field.Value = fi.GetValue(instance);
                                 fields.Add(field);
                             }
                         }
@@ -146,7 +146,7 @@ namespace ZALNOMEX.LightOne
                                 Field field = new Field(att.FieldName);
                                 field.NameOnObject = pi.Name;
                                 field.Operations = att.DataOperations;
-                                field.Value = pi.CanRead ? pi.GetValue((object)instance, null) : null;
+                                field.Value = pi.CanRead ? pi.GetValue(instance, null) : null;
                                 fields.Add(field);
                             }
                         }

@@ -170,7 +170,7 @@ namespace ZALNOMEX.LightOne
 
                 query.Replace(", {FIELD}", ""); // the last table may have no field of its own
                 query.Replace("{FIELD}", ""); query.Replace("{TABLE}", ""); query.Replace("{CLAUSULE}", "");
-                query.Replace("{0}", structure[0][0].GetParameterName());
+                query.Replace("{0}", structure[0][Global.ID].GetParameterName());
 
                 lock (cache)
                     cache.Add(new KeyValuePair<String, StringBuilder>(structure.Type.FullName, query));

@@ -39,8 +39,7 @@ namespace ZALNOMEX.LightOne
                 if (DBTableAttribute.IsDefined(k))
                 {
                     var att = (DBTableAttribute)k.GetCustomAttributes(typeof(DBTableAttribute), false)[0];
-                    var s = att.TableName;
-                    return s;
+                    return att.TableName;
                 }
             throw new InvalidOperationException("The type passed don't have table in your hierarchy");
         }
@@ -53,8 +52,7 @@ namespace ZALNOMEX.LightOne
         {
             var stack = new Stack<Type>();
             GetHierarchy(startType, stopType, ref stack);
-            Type[] array = stack.ToArray();
-            return array;
+            return stack.ToArray();
         }
 
         static void GetHierarchy(Type startType, Type stopType, ref Stack<Type> stack)
@@ -169,7 +167,7 @@ namespace ZALNOMEX.LightOne
                 using (IDataReader reader = cmd.ExecuteReader())
                 {
                     if (reader.Read())
-                        return new TypesPool()[Convert.ToString(reader[1])];
+                        return new TypesPool()[Convert.ToString(reader[Global.CLASS_NAME])];
                     else
                         throw new NullReferenceException("MyObjectMetadataReader.GetRealTypeOf causes exception by id that not addressing a real type.");
                 }
@@ -255,8 +253,7 @@ namespace ZALNOMEX.LightOne
                         var schema = SchemaCatcher.GetTableSchema(table.Name);
                         field.Lenght = schema.Columns[field.Name].MaxLength;
                         field.AllowNull = schema.Columns[field.Name].AllowDBNull;
-                        var retVal = field.Clone() as Field;
-                        return retVal;
+                        return field.Clone() as Field;
                     }
             return null;
         }

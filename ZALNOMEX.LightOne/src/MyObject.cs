@@ -346,11 +346,9 @@ namespace ZALNOMEX.LightOne
             VerifyIsIMyObject(type);
 
             List<MyObject> result = new List<MyObject>();
-            MyObject aux;
             foreach (Guid id in ids)
             {
-                aux = MyObject.FindById(type, id);
-                result.Add(aux);
+                result.Add(MyObject.FindById(type, id));
             }
              
             return result.ToArray();
@@ -367,7 +365,7 @@ namespace ZALNOMEX.LightOne
                 {
                     while (dr.Read())
                     {
-                        ids.Add(new KeyValuePair<Guid, string>(new Guid(Convert.ToString(dr[0])), Convert.ToString(dr[1])));
+                        ids.Add(new KeyValuePair<Guid, string>(new Guid(Convert.ToString(dr[Global.ID])), Convert.ToString(dr[Global.CLASS_NAME])));
                     }
                     // Try & ignore exception if my IDataReader does not support Close() method.
                     try
@@ -379,11 +377,9 @@ namespace ZALNOMEX.LightOne
                     }
                 }
             }
-            MyObject aux;
             foreach (KeyValuePair<Guid, String> keys in ids)
             {
-                aux = MyObject.FindById(appTypes[keys.Value], keys.Key);
-                result.Add(aux);
+                result.Add(MyObject.FindById(appTypes[keys.Value], keys.Key));
             }
 
             return result.ToArray();
@@ -400,15 +396,13 @@ namespace ZALNOMEX.LightOne
             {
                 while (dr.Read())
                 {
-                    ids.Add(new KeyValuePair<Guid, string>(new Guid(Convert.ToString(dr[0])), Convert.ToString(dr[1])));
+                    ids.Add(new KeyValuePair<Guid, string>(new Guid(Convert.ToString(dr[Global.ID])), Convert.ToString(dr[Global.CLASS_NAME])));
                 }
             }
-            MyObject aux;
             foreach (KeyValuePair<Guid, String> keys in ids)
             {
                 Finder f = new Finder();
-                aux = f.FindById(appTypes[keys.Value], keys.Key, trx);
-                result.Add(aux);
+                result.Add(f.FindById(appTypes[keys.Value], keys.Key, trx));
             }
             return result.ToArray();
         }
@@ -441,7 +435,7 @@ namespace ZALNOMEX.LightOne
             {
                 while (dr.Read())
                 {
-                    ids.Add(new KeyValuePair<Guid, string>(new Guid(Convert.ToString(dr[0])), Convert.ToString(dr[1])));
+                    ids.Add(new KeyValuePair<Guid, string>(new Guid(Convert.ToString(dr[Global.ID])), Convert.ToString(dr[Global.CLASS_NAME])));
                 }
             }
 
@@ -584,7 +578,7 @@ namespace ZALNOMEX.LightOne
                         StringBuilder query = InternalObjProcessor.BuildSelectQuery(ios);
 
                         IDataParameter param = dbe.CreateParameter();
-                        param.ParameterName = ios[0][0].GetParameterName();
+                        param.ParameterName = ios[0][Global.ID].GetParameterName();
                         param.Value = id;
                         dbe.Parameters.Add(param);
                         dbe.CommandText = query.ToString();
@@ -604,12 +598,10 @@ namespace ZALNOMEX.LightOne
                     }
                     else
                     {
-                        Type currentType;
                         FieldInfo[] myObjectFields;
                         foreach (Type type in MetadataReader.GetHierarchy(this.GetType(), typeof(MyObject)))
                         {
-                            currentType = type;
-                            myObjectFields = currentType.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+                            myObjectFields = type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
                             foreach (FieldInfo field in myObjectFields)
                             {
                                 // The instance keeps its own event subscribers.

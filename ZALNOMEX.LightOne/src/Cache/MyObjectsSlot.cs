@@ -116,12 +116,12 @@ namespace ZALNOMEX.LightOne.Cache
 
         public IEnumerator<WeakReference<MyObject>> GetEnumerator()
         {
-            return (IEnumerator<WeakReference<MyObject>>)slot.Values.GetEnumerator();
+            return slot.Values.GetEnumerator();
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
         {
-            return (System.Collections.IEnumerator)slot.Values.GetEnumerator();
+            return slot.Values.GetEnumerator();
         }
         #endregion
     }

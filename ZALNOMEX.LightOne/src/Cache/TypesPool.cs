@@ -179,7 +179,7 @@ namespace ZALNOMEX.LightOne.Cache
 
         public IEnumerator<Type> GetEnumerator()
         {
-            return (IEnumerator<Type>)classes.Values.GetEnumerator();
+            return classes.Values.GetEnumerator();
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()

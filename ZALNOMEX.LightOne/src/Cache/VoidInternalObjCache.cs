@@ -77,7 +77,7 @@ namespace ZALNOMEX.LightOne.Cache
 
         public IEnumerator<InternalObj> GetEnumerator()
         {
-            return (IEnumerator<InternalObj>)structures.Values.GetEnumerator();
+            return structures.Values.GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()

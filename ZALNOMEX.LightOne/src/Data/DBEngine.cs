@@ -273,7 +273,7 @@ namespace ZALNOMEX.LightOne.Data
         /// <returns></returns>
         public int ExecuteNonQuery(string sql, params object[] args)
         {
-            this.Prepare(sql.ToString(), args);
+            this.Prepare(sql, args);
             return this.command.ExecuteNonQuery();
         }
         #endregion
