@@ -474,11 +474,11 @@ namespace ZALNOMEX.LightOne.Data
                     throw new InvalidProgramException("The type " + instance.GetType().ToString() + " don't have a last_persistence field in your hierarchy. Only one is needed.");
 
                 StringBuilder builder = new StringBuilder();
-                IDbDataParameter param2 = CreateParameter();
-                param2.Value = instance.Id.ToString();
-                param2.ParameterName = (new Field("ID2")).GetParameterName();
-                this.Parameters.Add(param2);
-                builder.AppendFormat(sb.ToString(), table.Name, fields.ToString(), param2.ParameterName);
+                IDbDataParameter idParam = CreateParameter();
+                idParam.Value = instance.Id.ToString();
+                idParam.ParameterName = (new Field("ID2")).GetParameterName();
+                this.Parameters.Add(idParam);
+                builder.AppendFormat(sb.ToString(), table.Name, fields.ToString(), idParam.ParameterName);
                 this.CommandText = builder.ToString();
 
                 Configuration cfg = Configuration.Instance();
